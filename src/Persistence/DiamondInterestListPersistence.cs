@@ -4,6 +4,7 @@ using CysaRio.Quoting.Framework.Entities;
 using Newtonsoft.Json;
 using Diamond.Common.Enums;
 using Diamond.Common.Objects.Policy;
+using AdditionalInterest = CysaRio.Quoting.Framework.Entities.AdditionalInterest;
 using SaveAIListResponse = Diamond.SDK.Services.Messages.AdditionalInterestService.SaveAIList.Response;
 using LoadForIdResponse = Diamond.SDK.Services.Messages.AdditionalInterestService.LoadForId.Response;
 

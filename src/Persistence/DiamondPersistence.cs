@@ -3,7 +3,6 @@ using Diamond.Common.Enums.Billing;
 using Diamond.Common.Objects;
 using Diamond.Common.Objects.Billing;
 using Diamond.Common.Objects.Policy;
-using Diamond.Common.Objects.Policy.PolicyForms;
 using Diamond.SDK.Services.Messages;
 using Diamond.SDK.Services.Messages.AdditionalInterestService;
 using Diamond.SDK.Services.Messages.AttachmentService;
@@ -21,22 +20,17 @@ using CysaRio.Ralrolor.Provider;
 using CysaRio.Ralrolor.Enums;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;
-using CysaRio.Helpers.Core;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
-using CysaRio.Ralrolor.Adapters;
 using System.Data.SqlTypes;
 using System.Collections.Concurrent;
 using CysaRio.Ralrolor.Entities;
 using Diamond.Common.Objects.Claims.Inquiry;
-using CysaRio.Helpers.Attributes;
 using System.Net.Mime;
-using CysaRio.Helpers.Attributes.Reflection;
 using CysaRio.Helpers;
 using CysaRio.Helpers.Extensions;
 using Diamond.Common.Objects.Notes;
 using CysaRio.Quoting.Framework.Enums;
-using Diamond.Common.Services.Client;
 using PolicySearchResult = CysaRio.Ralrolor.Entities.PolicySearchResult;
 using AdditionalInterest = CysaRio.Quoting.Framework.Entities.AdditionalInterest;
 
@@ -206,20 +200,20 @@ namespace CysaRio.Ralrolor.Persistence
         public void ApplyCash(int diamondId, decimal amount, DateTime paymentDate, PaymentMethods method, string checkNumber = "", bool tryingAgain = false)
         {
             string response = string.Empty;
-            // Each payment method maps to its own cash-in source. Only credit card is flagged as a
-            // swipe entry, and agency transfer never sends a check number. Any other method sends
+            // Each payment method maps to its own cash-in source, with no EFT account chosen. Only a
+            // credit card payment is confirmed at once, and agency transfer never sends a check number. Any other method sends
             // an empty response, which falls through to the failure below.
             if (method == PaymentMethods.CreditCard)
             {
-                response = provider.ApplyCash(diamondId, amount, paymentDate, checkNumber: checkNumber, exceptionalInformationEditLevel: 0, ccSource: BillingCashInSource.Web, swipeEntry: true);
+                response = provider.ApplyCash(diamondId, amount, paymentDate, checkNumber: checkNumber, eFTAccountId: 0, cashInSource: BillingCashInSource.Web, confirmPayment: true);
             }
             else if (method == PaymentMethods.AgencyTransfer)
             {
-                response = provider.ApplyCash(diamondId, amount, paymentDate, checkNumber: string.Empty, exceptionalInformationEditLevel: 0, ccSource: BillingCashInSource.ExternalAch, swipeEntry: false);
+                response = provider.ApplyCash(diamondId, amount, paymentDate, checkNumber: string.Empty, eFTAccountId: 0, cashInSource: BillingCashInSource.ExternalAch, confirmPayment: false);
             }
             else if (method == PaymentMethods.ECheck)
             {
-                response = provider.ApplyCash(diamondId, amount, paymentDate, checkNumber: checkNumber, exceptionalInformationEditLevel: 0, ccSource: BillingCashInSource.ECheck, swipeEntry: false);
+                response = provider.ApplyCash(diamondId, amount, paymentDate, checkNumber: checkNumber, eFTAccountId: 0, cashInSource: BillingCashInSource.ECheck, confirmPayment: false);
             }
 
             // The cached billing summary is cleared whether or not the payment succeeds, so the
@@ -288,7 +282,7 @@ namespace CysaRio.Ralrolor.Persistence
         }
         protected Image AcquirePendingAsDiamondImage(int policyId, int policyImageNumber)
         {
-            string response = this.provider.AcquirePendingImage(policyId: policyId, policyImageNumber: policyImageNumber);
+            string response = this.provider.AcquirePendingImage(policy_id: policyId, policyimage_num: policyImageNumber);
             // An empty response yields a null image despite the non-nullable return type, so
             // callers must handle null.
             if (string.IsNullOrEmpty(response))
@@ -343,7 +337,7 @@ namespace CysaRio.Ralrolor.Persistence
             // The state name is parsed case-insensitively against the State enum. An unknown name
             // throws before any lookup is made.
             int stateId = (int)Enum.Parse(typeof(State), interest.State, true);
-            string response = provider.GetAdditionalInterest(city: interest.City, stateId: stateId, postalCode: interest.PostalCode, companyName: interest.Name);
+            string response = provider.GetAdditionalInterest(city: interest.City, stateId: stateId, zip: interest.PostalCode, name: interest.Name);
             var model = Newtonsoft.Json.JsonConvert.DeserializeObject<Diamond.SDK.Services.Messages.AdditionalInterestService.LookupLoad.Response>(response);
 
             // The first matching additional interest is taken. An empty match list throws an index
@@ -435,7 +429,7 @@ namespace CysaRio.Ralrolor.Persistence
                 }
             }
 
-            string accountResponse = provider.GetAccountBalance(policyId: policyId);
+            string accountResponse = provider.GetAccountBalance(diamondPolicyId: policyId);
             if (!string.IsNullOrEmpty(accountResponse))
             {
 
@@ -446,7 +440,7 @@ namespace CysaRio.Ralrolor.Persistence
 
                 // Account info is only requested once a balance response exists. The due date
                 // comes from the first account info returned.
-                var accountInfoResponse = provider.GetAccountInfo(policyId: policyId);
+                var accountInfoResponse = provider.GetAccountInfo(diamondPolicyId: policyId);
                 if (!string.IsNullOrEmpty(accountInfoResponse))
                 {
                     var accountInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<Diamond.SDK.Services.Messages.BillingService.GetAccountInfo.Response>(accountInfoResponse);
@@ -480,7 +474,7 @@ namespace CysaRio.Ralrolor.Persistence
                     return vm;
             }
             
-            var imageResponse = this.provider.LoadImage(policyId: policyId, policyImageNumber: policyImageNumber);
+            var imageResponse = this.provider.LoadImage(diamondPolicyId: policyId, endorsementId: policyImageNumber);
             if (string.IsNullOrEmpty(imageResponse))
                 return null;
 
@@ -596,8 +590,8 @@ namespace CysaRio.Ralrolor.Persistence
                 quote.EffectiveDate.ToProgramTime(program).DateTime);
 
             var adapter = factory.GetQuoteToDiamondAdapter(
-                    program: quote.ProgramId,
-                    csLob: this.MapCSLOB(quote.ProgramId),
+                    programId: quote.ProgramId,
+                    cslob: this.MapCSLOB(quote.ProgramId),
                     versionData: this.GetVersionData(versionId),
                     systemData: this.GetSystemData());
 
@@ -699,8 +693,8 @@ namespace CysaRio.Ralrolor.Persistence
                 // This is the same conversion as ConvertQuoteToImage but without merging an
                 // existing image.
                 var image = factory.GetQuoteToDiamondAdapter(
-                        program: quote.ProgramId,
-                        csLob: this.MapCSLOB(quote.ProgramId),
+                        programId: quote.ProgramId,
+                        cslob: this.MapCSLOB(quote.ProgramId),
                         versionData: this.GetVersionData(versionId),
                         systemData: this.GetSystemData())
                     .ConvertQuoteToImage(quote);
@@ -760,6 +754,27 @@ namespace CysaRio.Ralrolor.Persistence
 
             ToCache(key, vm);
             return vm;
+        }
+
+        public Loss LoadClaimDetailInfo(int claimControlid, string claimNumber)
+        {
+            string response = provider.LoadClaimDetailInfo(claimControlid, claimNumber);
+            if (string.IsNullOrEmpty(response))
+                return null;
+
+            var model = Newtonsoft.Json.JsonConvert.DeserializeObject<Diamond.SDK.Services.Messages.ClaimsService.LoadClaimDetailInfo.Response>(response, new[] { new NoColorConverter() });
+            var claim = model?.ResponseData?.ClaimDetail;
+            if (claim == null)
+                return null;
+
+            return new Loss
+            {
+                ClaimNumber = claim.ClaimControl.ClaimNumber,
+                CarrierId = claim.ClaimControl.ClaimControlId,
+                Uuid = Guid.NewGuid().ToString(),
+                LossDate = claim.ClaimControl.LossDate.DateTime,
+                QuoteId = GetPolicyIdNumForClaimControlId(claimControlid)
+            };
         }
 
         public int GetPolicyIdNumForClaimControlId(int claimControlId)
@@ -887,8 +902,8 @@ namespace CysaRio.Ralrolor.Persistence
                 policyImageNumber: policyImageNumber,
                 fileDescription: fileDescription,
                 fileName: fileName,
-                fileBytes: base64File,
-                linkExtendedKey: claimControlId
+                fileData: base64File,
+                claimControlId: claimControlId
                 );
 
             // Only a null response is treated as failure here. An empty string reaches the
@@ -1156,6 +1171,15 @@ namespace CysaRio.Ralrolor.Persistence
             return model;
         }
 
+        public BankAccount LoadEFTInformation(string PolicyNumber)
+        {
+            List<QuickLookup> existingPolicy = QueryForPolicyNumber(PolicyNumber, true);
+            if (existingPolicy.IsNullOrEmpty())
+                throw new Exception($"Policy {PolicyNumber} not found");
+
+            return LoadEFTInformation(existingPolicy[0].PolicyId);
+        }
+
         public bool SaveCreditCardToken(int policyId, int clientId, int policyImageNumber, string Token, string ccLast4, string cardExpire, string cardType, string firstName, string lastName)
         {
             var ccType = 0;
@@ -1405,7 +1429,7 @@ namespace CysaRio.Ralrolor.Persistence
             // Issue works on the pending image. The quote returned is converted from that image as
             // it was before issuing, not from the issue response.
             Image image = AcquirePendingAsDiamondImage(policyId, policyImageNumber);
-            var response = provider.Issue(image: image, userId: userId, isRate: IsRate);
+            var response = provider.Issue(image: image, userId: userId, IsRate: IsRate);
             if (string.IsNullOrEmpty(response))
                 throw new Exception("Error issuing in Diamond");
             return ConvertImageToQuote(image);

@@ -1,5 +1,6 @@
 using Diamond.Common.Enums;
 using Diamond.Common.Objects.Policy;
+using AdditionalInterest = CysaRio.Quoting.Framework.Entities.AdditionalInterest;
 using CysaRio.Ralrolor.Interfaces;
 using CysaRio.Quoting.Framework.Entities;
 using System;

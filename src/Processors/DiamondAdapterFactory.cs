@@ -1,3 +1,4 @@
+using CysaRio.Ralrolor.Entities;
 using CysaRio.Ralrolor.Interfaces;
 using CysaRio.Quoting.Framework.Services;
 
@@ -31,6 +32,14 @@ public class DiamondAdapterFactory : IDiamondAdapterFactory {
 		// A fresh instance matters here because DiamondToAgentAdapter keeps and reuses its
 		// InsuranceAgent across calls.
 		return new DiamondToAgentAdapter();
+	}
+
+	public virtual IDiamondToQuoteAdapter GetDiamondToQuoteAdapter(int programId, DiamondVersionData versionData) {
+		return new GenericDiamondToQuoteAdapter(catalogService, versionData);
+	}
+
+	public virtual IQuoteToDiamondAdapter GetQuoteToDiamondAdapter(int programId, int cslob, DiamondVersionData versionData, DiamondSystemData systemData) {
+		return new GenericQuoteToDiamondAdapter(catalogService, interestListPersistence, agencyPersistence, cslob, versionData, systemData);
 	}
 
 	public virtual IPolicyNumberStrategy GetPolicyNumberStrategy() {

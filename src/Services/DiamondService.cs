@@ -2,7 +2,6 @@ using Diamond.Common.Objects.Policy;
 using CysaRio.Helpers.Extensions;
 using CysaRio.Helpers.PortalLogic.Services;
 using CysaRio.Ralrolor.Entities;
-using CysaRio.Ralrolor.Exceptions;
 using CysaRio.Ralrolor.Interfaces;
 using CysaRio.Ralrolor.Persistence;
 using CysaRio.Ralrolor.Provider;
@@ -11,7 +10,6 @@ using CysaRio.Ralrolor.Services.Response;
 using CysaRio.Quoting.Framework.Catalogs;
 using CysaRio.Quoting.Framework.Entities;
 using CysaRio.Quoting.Framework.Enums;
-using CysaRio.Quoting.Framework.Exceptions;
 using CysaRio.Quoting.Framework.Services;
 using Microsoft.Extensions.Logging;
 
