@@ -476,9 +476,9 @@ public class DiamondService(ILogger<DiamondService> logger, IDiamondPersistence 
                 throw new Exception("Search by Name requires you specify a name.");
             }
 
-            // A single-character first or last name is rejected, while an empty one passes this
-            // check.
-            if (firstName.Length == 1 || lastName.Length == 1) {
+            // A single-character first or last name is rejected, while an empty or missing one
+            // passes this check.
+            if (firstName?.Length == 1 || lastName?.Length == 1) {
                 throw new Exception("Provided name must be greater than 1 character.");
             }
 
