@@ -396,7 +396,7 @@ namespace CysaRio.Ralrolor.Persistence
                     vmCash.DateAdded = payment.CheckDate.DateTime;
                     // A payment with no check date falls back to its added date. If both are
                     // missing, DateAdded stays MinValue.
-                    if (vmCash.DateAdded == DateTime.MinValue)
+                    if (payment.CheckDate.DateTime == DateTime.MinValue)
                     {
                         if (payment.AddedDate != DateTime.MinValue)
                             vmCash.DateAdded = payment.AddedDate ?? DateTime.MinValue;

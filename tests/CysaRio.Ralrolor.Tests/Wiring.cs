@@ -8,12 +8,15 @@ namespace CysaRio.Ralrolor.Tests;
 /// <summary>
 /// Registers the back end as the host does. The default address has nothing listening, so only
 /// calls that stop at their argument checks may use it; job tests pass the stand-in's address.
+/// The login is the stand-in's seeded one.
 /// </summary>
 public static class Wiring {
 
-    public static ServiceCollection Services(string baseUrl = "http://127.0.0.1:9") {
+    public static ServiceCollection Services(string baseUrl = "http://127.0.0.1:9", string password = "stand-in-pass") {
         var configuration = new ConfigurationBuilder()
-            .AddInMemoryCollection(new Dictionary<string, string> { ["Diamond:BaseUrl"] = baseUrl })
+            .AddInMemoryCollection(new Dictionary<string, string> {
+                ["Diamond:BaseUrl"] = baseUrl, ["Diamond:LoginName"] = "portal", ["Diamond:Password"] = password
+            })
             .Build();
 
         var services = new ServiceCollection();
