@@ -201,8 +201,9 @@ namespace CysaRio.Ralrolor.Persistence
         {
             string response = string.Empty;
             // Each payment method maps to its own cash-in source, with no EFT account chosen. Only a
-            // credit card payment is confirmed at once, and agency transfer never sends a check number. Any other method sends
-            // an empty response, which falls through to the failure below.
+            // credit card payment is confirmed at once, and agency transfer never sends a check
+            // number. Any other method sends an empty response, which falls through to the failure
+            // below.
             if (method == PaymentMethods.CreditCard)
             {
                 response = provider.ApplyCash(diamondId, amount, paymentDate, checkNumber: checkNumber, eFTAccountId: 0, cashInSource: BillingCashInSource.Web, confirmPayment: true);
