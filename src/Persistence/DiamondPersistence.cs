@@ -774,7 +774,7 @@ namespace CysaRio.Ralrolor.Persistence
                 CarrierId = claim.ClaimControl.ClaimControlId,
                 Uuid = Guid.NewGuid().ToString(),
                 LossDate = claim.ClaimControl.LossDate.DateTime,
-                QuoteId = GetPolicyIdNumForClaimControlId(claimControlid)
+                QuoteId = GetPolicyIdNumForClaimControlId(int.Parse(claim.ClaimControl.ClaimControlId))
             };
         }
 

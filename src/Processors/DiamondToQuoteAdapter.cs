@@ -469,7 +469,7 @@ public abstract class DiamondToQuoteAdapter(CatalogService catalogService, Diamo
     // build a new datetimeoffset from the provided information. You cannot call .ToUniversalTime() on this type because ofy the missing timezone information provided by the Diamond objects
     // We can't use the method ToProgramTime because it forces a UTC conversion that can break an offset created by a server located in a different timezone than the program (like a colorado program will be -7 but our server will be -4)
     // This method assumes that the time HAS already been converted to program time and that subsequent operations will be done logically with that program time
-    DateTimeOffset adjustDate = DateTimeOffset.UtcNow;
+    DateTimeOffset adjustDate = DateTimeOffset.Now;
     // Seconds are dropped and the server's current UTC offset is stamped on before conversion; for
     // date 2024-03-15 and time 12:30 with a -4 offset, the value is 2024-03-15 12:30 -04:00 before
     // ToProgramTime.
@@ -686,6 +686,7 @@ public abstract class DiamondToQuoteAdapter(CatalogService catalogService, Diamo
         item.PostalCode = additionalInterest.AdditionalInterestList?.Address?.Zip;
         item.InterestTypeId = MapAdditionalInterestType(additionalInterest.AdditionalInterestTypeId);
         item.VehicleNumber = quotevehicle.VehicleNumber;
+        item.DiamondId = additionalInterest.AdditionalInterestListId;
         item.Metadata.Set("DiamondId", additionalInterest.AdditionalInterestListId);
       }
     }

@@ -100,19 +100,9 @@ public class NewInsDateConverter : CustomCreationConverter<InsDateTime> {
 	/// <param name="objectType">The type of object being created.</param>
 	/// <returns>The default <see cref="InsDateTime"/> value.</returns>
 	public override InsDateTime Create(Type objectType) {
-		// Deserialization starts from the default InsDateTime, which ReadJson then populates from
-		// the JSON.
+		// Deserialization starts from the default InsDateTime, which the base converter then
+		// populates from the JSON.
 		return default;
-	}
-
-	/// <summary>
-	/// Boxes the created value before populating it, so the populated date is the one returned;
-	/// InsDateTime is a struct, and populating an unboxed copy would lose the date.
-	/// </summary>
-	public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) {
-		object value = Create(objectType);
-		serializer.Populate(reader, value);
-		return value;
 	}
 
 

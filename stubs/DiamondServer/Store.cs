@@ -149,9 +149,10 @@ internal class Store {
 		Rate(image, csl.CompanyId, csl.LobId, DateTime.Today);
 	}
 
-	/// <summary>Each coverage with a limit costs its code's rate; the image premium is the total.</summary>
+	/// <summary>Each coverage with a limit costs its code's rate, CDW (code 13) only when its
+	/// checkbox is set; the image premium is the total.</summary>
 	public void Price(Image image) {
-		decimal Price(Coverage c) => c.FullTermPremium = c.CoverageLimitId != 0 && Seed.Rates.TryGetValue(c.CoverageCodeId, out var rate) ? rate : 0m;
+		decimal Price(Coverage c) => c.FullTermPremium = c.CoverageLimitId != 0 && (c.CoverageCodeId != 13 || c.Checkbox) && Seed.Rates.TryGetValue(c.CoverageCodeId, out var rate) ? rate : 0m;
 		image.FullTermPremium = (image.LOB.PolicyLevel.Coverages ?? []).Sum(Price)
 			+ (image.LOB.RiskLevel.Vehicles ?? []).Sum(v => (v.Coverages ?? []).Sum(Price));
 	}
@@ -168,6 +169,9 @@ internal class Store {
 		image.PolicyStatusCodeId = status;
 		// The policy number belongs to the policy: an image cannot change or blank it.
 		if (policy.Images.Count > 0) image.PolicyNumber = policy.Number;
+		// An additional interest sent with its list but no list id is linked to that list.
+		image.LOB.RiskLevel.Vehicles?.SelectMany(v => v.AdditionalInterests ?? []).Where(a => a.AdditionalInterestListId == 0).ToList()
+			.ForEach(a => a.AdditionalInterestListId = a.AdditionalInterestList?.AdditionalInterestListId);
 		if (status == IF) {
 			policy.Images.Where(i => i.PolicyStatusCodeId == IF).ToList().ForEach(i => i.PolicyStatusCodeId = HI);
 			image.Policy.PolicyCurrentStatusId = image.TransactionTypeId == (int)TransType.Cancellation ? (int)Policy_Statuses.Cancelled : (int)Policy_Statuses.InForce;

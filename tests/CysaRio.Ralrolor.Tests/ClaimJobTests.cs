@@ -26,9 +26,10 @@ public class ClaimJobTests : StandInTests {
     }
 
     [Fact]
-    public void LoadClaimDetailInfo_LoadsClaimOfControlId() {
-        var claim = Persistence.LoadClaimDetailInfo(7002, "CL26-0002");
+    public void LoadClaimDetailInfo_LoadsClaimOfNumberAlone() {
+        var claim = Persistence.LoadClaimDetailInfo(0, "CL26-0001");
 
-        Assert.Equal(("CL26-0002", "7002", 1002), (claim.ClaimNumber, claim.CarrierId, claim.QuoteId));
+        Assert.Equal(("CL26-0001", "7001", 1002), (claim.ClaimNumber, claim.CarrierId, claim.QuoteId));
+        Assert.Null(Persistence.LoadClaimDetailInfo(0, "CL99-0000"));
     }
 }

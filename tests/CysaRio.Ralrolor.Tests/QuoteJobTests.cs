@@ -1,4 +1,6 @@
+using CysaRio.Quoting.Framework.Entities;
 using CysaRio.Quoting.Framework.Enums;
+using CysaRio.Ralrolor.Interfaces;
 using CysaRio.Ralrolor.Services.Request;
 
 namespace CysaRio.Ralrolor.Tests;
@@ -19,6 +21,27 @@ public class QuoteJobTests : StandInTests {
 
         Assert.Equal([(1001, 150m), (1002, 90m), (1005, 70m)], rated.Vehicles[0].Coverages.Where(X => X.Premium > 0).Select(X => (X.CoverageCodeId, X.Premium)));
         Assert.Equal(310m, rated.PaymentPlan.TotalPremium);
+        Assert.DoesNotContain(rated.Vehicles[0].Coverages, X => X.CoverageCodeId == 0);
+        // The rated quote comes back with CDW's limit "NONE" (32); rated again, CDW is not charged.
+        var rerated = Service.RateQuote(new(new RateQuoteRequest { Quote = rated, QuoteType = QuoteType.SaveAndRate })).ResponseData;
+        Assert.Equal(310m, rerated.PaymentPlan.TotalPremium);
+    }
+
+    [Fact]
+    public void SavingQuoteWithLeasedVehicle_KeepsItsOneInterestListEntry() {
+        var quote = GetPolicy("CAA1000001");
+        (quote.PolicyNumber, quote.DiamondId, quote.DiamondPolicyImageNumber) = ("", 0, 0);
+        quote.AdditionalInterests[0] = new AdditionalInterest { Name = "Tesla Finance", InterestTypeId = 2, VehicleNumber = 2, Address1 = "1 Tesla Rd", City = "Austin", State = "TX", PostalCode = "78725" };
+        Service.SubmitApplication(new(new SubmitApplicationRequest { Quote = quote, CompanyId = 1, LobId = 1 }));
+
+        var loaded = GetPolicyByImage(1004, 1);
+        var interest = Assert.Single(loaded.AdditionalInterests);
+        Assert.Equal(("Tesla Finance", 302, 302), (interest.Name, interest.DiamondId, interest.Metadata.Get<int>("DiamondId")));
+        Service.RateQuote(new(new RateQuoteRequest { Quote = loaded, QuoteType = QuoteType.Quote }));
+        Service.RateQuote(new(new RateQuoteRequest { Quote = GetPolicyByImage(1004, 1), QuoteType = QuoteType.Quote }));
+
+        Assert.Null(Get<IDiamondInterestListPersistence>().GetAdditionalInterestAsDiamondObject(303));
+        Assert.Equal(302, Assert.Single(GetPolicyByImage(1004, 1).AdditionalInterests).DiamondId);
     }
 
     [Fact]

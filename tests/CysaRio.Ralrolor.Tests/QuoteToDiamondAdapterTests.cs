@@ -112,7 +112,7 @@ public class QuoteToDiamondAdapterTests {
         Assert.Equal([1, 2, 3], drivers.SelectMany(X => X.AccidentViolations).Select(X => X.ViolationNum.Id));
         Assert.Equal([1, 2], vehicles.Select(X => X.VehicleNum.Id));
         Assert.Equal([1, 2], vehicles.Select(X => X.VehicleDisplayNum));
-        Assert.Equal(Enumerable.Range(1, 12), vehicles.SelectMany(X => X.Coverages).Select(X => X.CoverageNum.Id));
+        Assert.Equal(Enumerable.Range(1, 20), vehicles.SelectMany(X => X.Coverages).Select(X => X.CoverageNum.Id));
     }
 
     [Fact]
@@ -135,7 +135,7 @@ public class QuoteToDiamondAdapterTests {
         var driver = Assert.Single(image.LOB.RiskLevel.Drivers);
         Assert.Equal(3, driver.DriverNum.Id);
         Assert.Equal(7, Assert.Single(driver.AccidentViolations).ViolationNum.Id);
-        Assert.Equal([10, 15, 16, 17, 18, 19], image.LOB.RiskLevel.Vehicles[0].Coverages.Select(X => X.CoverageNum.Id));
-        Assert.Equal([14, 20, 21, 22, 23, 24], image.LOB.RiskLevel.Vehicles[1].Coverages.Select(X => X.CoverageNum.Id));
+        Assert.Equal([10, .. Enumerable.Range(15, 9)], image.LOB.RiskLevel.Vehicles[0].Coverages.Select(X => X.CoverageNum.Id));
+        Assert.Equal([14, .. Enumerable.Range(24, 9)], image.LOB.RiskLevel.Vehicles[1].Coverages.Select(X => X.CoverageNum.Id));
     }
 }
