@@ -127,7 +127,8 @@ internal class Store {
 		Seed.SystemData.Versions.FirstOrDefault(v => v.CompanyId == companyId && v.LobId == lobId && v.StartDate <= date && date <= v.EndDate)?.VersionId
 		?? throw new Fail(400, $"No version for company {companyId}, LOB {lobId} on {date:yyyy-MM-dd}");
 
-	/// <summary>Drops what the image marks deleted, sets a missing version and prices it.</summary>
+	/// <summary>Drops what the image marks deleted, links each additional interest sent with its
+	/// list but no list id to that list, sets a missing version and prices it.</summary>
 	public void Rate(Image image, int companyId, int lobId, DateTime fallbackDate) {
 		const int Delete = (int)EditTypeAction.Delete;
 		var risk = image.LOB.RiskLevel;
@@ -136,6 +137,8 @@ internal class Store {
 		risk.Drivers?.ForEach(d => d.AccidentViolations?.RemoveAll(a => a.DetailStatusCode == Delete));
 		risk.Vehicles?.ForEach(v => { v.Coverages?.RemoveAll(c => c.DetailStatusCode == Delete); v.AdditionalInterests?.RemoveAll(a => a.DetailStatusCode == Delete); });
 		image.LOB.PolicyLevel.Coverages?.RemoveAll(c => c.DetailStatusCode == Delete);
+		risk.Vehicles?.SelectMany(v => v.AdditionalInterests ?? []).Where(a => a.AdditionalInterestListId == 0).ToList()
+			.ForEach(a => a.AdditionalInterestListId = a.AdditionalInterestList?.AdditionalInterestListId);
 		if (image.VersionId == 0) {
 			var date = image.EffectiveDate.DateTime == default ? fallbackDate : image.EffectiveDate.DateTime;
 			image.VersionId = VersionFor(companyId, lobId, date);
@@ -169,9 +172,6 @@ internal class Store {
 		image.PolicyStatusCodeId = status;
 		// The policy number belongs to the policy: an image cannot change or blank it.
 		if (policy.Images.Count > 0) image.PolicyNumber = policy.Number;
-		// An additional interest sent with its list but no list id is linked to that list.
-		image.LOB.RiskLevel.Vehicles?.SelectMany(v => v.AdditionalInterests ?? []).Where(a => a.AdditionalInterestListId == 0).ToList()
-			.ForEach(a => a.AdditionalInterestListId = a.AdditionalInterestList?.AdditionalInterestListId);
 		if (status == IF) {
 			policy.Images.Where(i => i.PolicyStatusCodeId == IF).ToList().ForEach(i => i.PolicyStatusCodeId = HI);
 			image.Policy.PolicyCurrentStatusId = image.TransactionTypeId == (int)TransType.Cancellation ? (int)Policy_Statuses.Cancelled : (int)Policy_Statuses.InForce;
