@@ -234,7 +234,7 @@ namespace CysaRio.Ralrolor.Persistence
                 transaction = new Diamond.SDK.Services.Messages.BillingService.ApplyCash.Response();
             }
             // If an exception happens validate the failure
-            if (transaction.ResponseData?.Success != true)
+            if (transaction?.ResponseData?.Success != true)
                 throw new Exception("Unable to apply funds to Diamond. No response.");
         }
 

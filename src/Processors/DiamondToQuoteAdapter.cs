@@ -417,9 +417,9 @@ public abstract class DiamondToQuoteAdapter(CatalogService catalogService, Diamo
       // note the framework specifies a cancel date, so on the remote chance we need to derive
       // their model object to DB model as a new program with no cancel date, the cancel date
       // will be set to now.
-      DateTimeOffset cancelDate = image.Policy.CancelDate.DateTime;
-      // Only a cancelled status reaches here, and the cancel date is shifted into the program's
-      // time zone.
+      DateTimeOffset cancelDate = DateTime.SpecifyKind(image.Policy.CancelDate.DateTime, DateTimeKind.Local);
+      // Only a cancelled status reaches here, and the cancel date, read in the server's zone like
+      // the effective date, is shifted into the program's time zone.
       Quote.CancelDate = cancelDate.ToProgramTime(Quote.ProgramId);
     }
     // expiring policy has to be triggered manually, since the expiration job queries in batches and processes them nightly
@@ -469,10 +469,10 @@ public abstract class DiamondToQuoteAdapter(CatalogService catalogService, Diamo
     // build a new datetimeoffset from the provided information. You cannot call .ToUniversalTime() on this type because ofy the missing timezone information provided by the Diamond objects
     // We can't use the method ToProgramTime because it forces a UTC conversion that can break an offset created by a server located in a different timezone than the program (like a colorado program will be -7 but our server will be -4)
     // This method assumes that the time HAS already been converted to program time and that subsequent operations will be done logically with that program time
-    DateTimeOffset adjustDate = DateTimeOffset.Now;
-    // Seconds are dropped and the server's current UTC offset is stamped on before conversion; for
-    // date 2024-03-15 and time 12:30 with a -4 offset, the value is 2024-03-15 12:30 -04:00 before
-    // ToProgramTime.
+    DateTimeOffset adjustDate = DateTime.SpecifyKind(dateTime.Date + effTimeDateTimeAdjusted.DateTime.TimeOfDay, DateTimeKind.Local);
+    // Seconds are dropped and the server's UTC offset on that date and time is stamped on before
+    // conversion; for date 2024-03-15 and time 12:30 with a -4 offset, the value is 2024-03-15
+    // 12:30 -04:00 before ToProgramTime.
     DateTimeOffset newDateTimeOffsetType = new(
       dateTime.Year,
       dateTime.Month,

@@ -110,7 +110,7 @@ namespace CysaRio.Ralrolor.Processors
                 return -1;
             }
 
-            return VersionData.BillMethods.Where(X => X.PolicyTermId == diamondPolicyTermId)?.First()?.BillMethodId ?? 0;
+            return VersionData.BillMethods.Where(X => X.PolicyTermId == diamondPolicyTermId)?.FirstOrDefault()?.BillMethodId ?? 0;
         }
         public virtual int MapExcludedDriverType(bool isExcluded)
         {
@@ -375,11 +375,10 @@ namespace CysaRio.Ralrolor.Processors
                 diamond_driver.YearsLicensedInUS = (int)Math.Floor(portal_driver.LicenseInfo.MonthsLicensed / 12.00m);
                 diamond_driver.MonthsLicensedInternational = portal_driver.LicenseInfo.MonthsLicensedInternationally % 12;
                 diamond_driver.YearsLicensedInternational = (int)Math.Floor(portal_driver.LicenseInfo.MonthsLicensedInternationally / 12.00m);
-                // For license state "IT" the licensed date comes from the international date. The
-                // test still checks DateLicensed, not IntDateLicensed.
+                // For license state "IT" the licensed date comes from the international date.
                 if (portal_driver.LicenseInfo.LicenseState == "IT")
                 {
-                    if (!(portal_driver.LicenseInfo.DateLicensed == DateTime.MinValue))
+                    if (!(portal_driver.LicenseInfo.IntDateLicensed == DateTime.MinValue))
                     {
                         diamond_driver.Name.DLDate = new Diamond.Common.Objects.InsDateTime(portal_driver.LicenseInfo.IntDateLicensed);
                     }
@@ -693,9 +692,9 @@ namespace CysaRio.Ralrolor.Processors
             // earlier by AddPolicyInformation.
             if(diamondId == 0)
             {
-                // This fallback reads the bill method already on the account, before line 597
-                // assigns the mapped one.
-                diamondId = MapPaymentPlanList(this.Image.VersionId, this.Image.PolicyTermId, this.Image.Policy.Account.BillMethodId, descriptionCode, Quote.EffectiveDate,this.Image.RenewalVersion);
+                // This fallback maps the bill method itself, since the account's is only assigned
+                // below.
+                diamondId = MapPaymentPlanList(this.Image.VersionId, this.Image.PolicyTermId, MapBillMethod(this.Image.VersionId, this.Image.PolicyTermId), descriptionCode, Quote.EffectiveDate,this.Image.RenewalVersion);
             }
 
             this.Image.Policy.Account.BillMethodId = MapBillMethod(this.Image.VersionId, this.Image.PolicyTermId);
@@ -1031,7 +1030,8 @@ namespace CysaRio.Ralrolor.Processors
                 var policyholderWorkPhone = this.Image.PolicyHolder.Phones.FirstOrDefault(X => X.TypeId == Fields.DiamondPhoneTypes.WORK);
                 if(policyholderWorkPhone != null)
                 {
-                    ConvertPhone(Fields.DiamondPhoneTypes.WORK, this.ToDiamondPhone(insured.WorkPhone), Fields.NameAddressSource.FROM_INSURED);
+                    policyholderWorkPhone.Number = this.ToDiamondPhone(insured.WorkPhone);
+                    policyholderWorkPhone.DetailStatusCode = (int)Diamond.Common.Enums.EditTypeAction.Add;
                 }
                 else
                 {
@@ -1041,7 +1041,8 @@ namespace CysaRio.Ralrolor.Processors
                 var workPhone = this.Image.Policy.Client.Phones.FirstOrDefault(X => X.TypeId == Fields.DiamondPhoneTypes.WORK);
                 if (workPhone != null)
                 {
-                    ConvertPhone(Fields.DiamondPhoneTypes.WORK, this.ToDiamondPhone(insured.WorkPhone), Fields.NameAddressSource.FROM_PROGRAM_SYSTEM);
+                    workPhone.Number = this.ToDiamondPhone(insured.WorkPhone);
+                    workPhone.DetailStatusCode = (int)Diamond.Common.Enums.EditTypeAction.Add;
                 }
                 else
                 {
@@ -1194,11 +1195,12 @@ namespace CysaRio.Ralrolor.Processors
 
             if (portal_vehicle.CustomEquipment.Any(X => !X.IsDeleted))
             {
-                // The amount sums every custom equipment item, including deleted ones, and every
-                // item is added as a scheduled personal property item.
-                diamond_vehicle.CustomEquipmentAmount = portal_vehicle.CustomEquipment.Sum(X => X.ItemValue);
+                // The amount sums the custom equipment items that are not deleted, and those items
+                // replace the vehicle's scheduled personal property items.
+                diamond_vehicle.CustomEquipmentAmount = portal_vehicle.CustomEquipment.Where(X => !X.IsDeleted).Sum(X => X.ItemValue);
+                diamond_vehicle.ScheduledItems.ForEach(X => X.DetailStatusCode = (int)Diamond.Common.Enums.EditTypeAction.Delete);
 
-                portal_vehicle.CustomEquipment.ForEach(X =>
+                portal_vehicle.CustomEquipment.Where(X => !X.IsDeleted).ToList().ForEach(X =>
                 {
                     diamond_vehicle.ScheduledItems.Add(new Diamond.Common.Objects.Policy.ScheduledItem()
                     {
@@ -1508,6 +1510,8 @@ namespace CysaRio.Ralrolor.Processors
                 }
                 else
                 {
+                    diamond_loss_history.LossDate = diamond_loss.LossDate;
+                    diamond_loss_history.Amount = diamond_loss.Amount;
                     diamond_loss = diamond_loss_history;
                     diamond_loss.SetIsNewValue(false);
                 }
@@ -1625,7 +1629,7 @@ namespace CysaRio.Ralrolor.Processors
                         vehicle.GaragingAddress.Address.SetIsNewValue(false);
                     }
 
-                    Location garagingLocation = Quote.Locations.FirstOrDefault(x => x.LocationNumber == Quote.GaragingAddress && !x.IsDeleted);
+                    Location garagingLocation = Quote.Locations.FirstOrDefault(x => (Quote.GaragingAddress <= 0 || x.LocationNumber == Quote.GaragingAddress) && !x.IsDeleted);
                     AddressParser formatAddress = new AddressParser(garagingLocation.Address1);
 
                     //Set Garaging Address

@@ -100,9 +100,20 @@ public class NewInsDateConverter : CustomCreationConverter<InsDateTime> {
 	/// <param name="objectType">The type of object being created.</param>
 	/// <returns>The default <see cref="InsDateTime"/> value.</returns>
 	public override InsDateTime Create(Type objectType) {
-		// Deserialization starts from the default InsDateTime, which the base converter then
-		// populates from the JSON.
+		// Deserialization starts from the default InsDateTime, which ReadJson then populates from
+		// the JSON.
 		return default;
+	}
+
+	/// <summary>
+	/// Populates the created value boxed, so the date read is the one returned; the base converter
+	/// populates a copy of the struct and returns the default.
+	/// </summary>
+	public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) {
+		if (reader.TokenType == JsonToken.Null) return null;
+		object value = Create(objectType);
+		serializer.Populate(reader, value);
+		return value;
 	}
 
 

@@ -835,7 +835,7 @@ public class DiamondService(ILogger<DiamondService> logger, IDiamondPersistence 
                 logger.LogError(diamondApiException, diamondApiException.Message);
                 _ = response.AddError(diamondApiException.Message);
             }
-            else {
+            else try {
                 // Only a message containing "pending quote" (any case) leads here. Every history
                 // entry with status "QT" is deleted, the thread then blocks for 15 seconds, and
                 // the endorsement is started once more.
@@ -861,6 +861,11 @@ public class DiamondService(ILogger<DiamondService> logger, IDiamondPersistence 
                     logger.LogError(diamondApiException, diamondApiException.Message);
                     _ = response.AddError(diamondApiException.Message);
                 }
+            }
+            catch (Exception retryException) {
+                // A failed history lookup, delete or second start is returned as an error too.
+                logger.LogError(retryException, retryException.Message);
+                _ = response.AddError(retryException.Message);
             }
         }
         catch (Exception ex) {

@@ -135,7 +135,7 @@ internal class Store {
 		risk.Drivers?.RemoveAll(d => d.DetailStatusCode == Delete);
 		risk.Vehicles?.RemoveAll(v => v.DetailStatusCode == Delete);
 		risk.Drivers?.ForEach(d => d.AccidentViolations?.RemoveAll(a => a.DetailStatusCode == Delete));
-		risk.Vehicles?.ForEach(v => { v.Coverages?.RemoveAll(c => c.DetailStatusCode == Delete); v.AdditionalInterests?.RemoveAll(a => a.DetailStatusCode == Delete); });
+		risk.Vehicles?.ForEach(v => { v.Coverages?.RemoveAll(c => c.DetailStatusCode == Delete); v.AdditionalInterests?.RemoveAll(a => a.DetailStatusCode == Delete); v.ScheduledItems?.RemoveAll(i => i.DetailStatusCode == Delete); });
 		image.LOB.PolicyLevel.Coverages?.RemoveAll(c => c.DetailStatusCode == Delete);
 		risk.Vehicles?.SelectMany(v => v.AdditionalInterests ?? []).Where(a => a.AdditionalInterestListId == 0).ToList()
 			.ForEach(a => a.AdditionalInterestListId = a.AdditionalInterestList?.AdditionalInterestListId);

@@ -26,6 +26,9 @@ public class EndorsementJobTests : StandInTests {
         Assert.True(retried.Success);
         Assert.Equal(3, retried.ResponseData.DiamondPolicyImageNumber);
         Assert.Equal(["HI", "IF", "QT"], History());
+        // A second start that fails too is returned as the response's error.
+        var failed = StartEndorsement(deleteExistingQuote: true, imageNumber: 9);
+        Assert.Contains("no image 9", Assert.Single(failed.Errors));
     }
 
     [Fact]

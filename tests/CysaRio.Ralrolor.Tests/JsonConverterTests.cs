@@ -1,5 +1,7 @@
 using System.Drawing;
 using CysaRio.Ralrolor.Persistence;
+using CysaRio.Ralrolor.Provider;
+using Diamond.Common.Objects;
 using Newtonsoft.Json;
 
 namespace CysaRio.Ralrolor.Tests;
@@ -27,5 +29,12 @@ public class JsonConverterTests {
         Assert.NotNull(reply.Warnings);
         Assert.Empty(reply.Warnings);
         Assert.Equal(5, reply.After);
+    }
+
+    [Fact]
+    public void NewInsDateConverter_PopulatesDateFromObject() {
+        var date = JsonConvert.DeserializeObject<InsDateTime>("""{"DateTime": "2024-03-15T10:30:00"}""", new NewInsDateConverter());
+
+        Assert.Equal(new DateTime(2024, 3, 15, 10, 30, 0), date.DateTime);
     }
 }

@@ -2,7 +2,12 @@ using CysaRio.Ralrolor.Services.Request;
 
 namespace CysaRio.Ralrolor.Tests;
 
+/// <summary>Tests that set the process's local zone, run apart from all others.</summary>
+[CollectionDefinition(nameof(LocalZone), DisableParallelization = true)]
+public class LocalZone { }
+
 /// <summary>Policy reads and searches against the seeded policies 1001 to 1003.</summary>
+[Collection(nameof(LocalZone))]
 public class PolicyJobTests : StandInTests {
 
     [Fact]
@@ -20,6 +25,24 @@ public class PolicyJobTests : StandInTests {
         var interest = Assert.Single(quote.AdditionalInterests);
         Assert.Equal(("Honda Financial Services", 2, 301), (interest.Name, interest.VehicleNumber, interest.Metadata.Get<int>("DiamondId")));
         Assert.Equal(1040m, quote.PaymentPlan.TotalPremium);
+    }
+
+    [Fact]
+    public void GetPolicy_ReadsImageDatesInTheServerZone() {
+        // Run where the program is (America/Los_Angeles), seeded effective 2026-08-01 00:01 and
+        // cancelled 2026-11-01, on either side of the change to standard time.
+        var zone = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "America/Los_Angeles");
+        TimeZoneInfo.ClearCachedData();
+        try {
+            var quote = GetPolicy("CAA1000003");
+
+            Assert.Equal((new DateTime(2026, 8, 1, 0, 1, 0), new DateTime(2026, 11, 1)), (quote.EffectiveDate.DateTime, quote.CancelDate!.Value.DateTime));
+        }
+        finally {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+        }
     }
 
     [Fact]

@@ -74,7 +74,7 @@ public class QuoteToDiamondAdapterTests {
         var quote = NewQuote();
         quote.PaymentPlan = new PaymentPlan { PaymentPlanListId = 3 };
         DiamondBillingPayPlan Plan(int id, string description, DateTime start, DateTime end, int cslob = CSLOB) =>
-            new() { BillingPayPlanId = id, Description = description, PolicyTermId = 1, CompanyStateLobId = cslob, NewBusinessStartDate = start, NewBusinessEndDate = end };
+            new() { BillingPayPlanId = id, Description = description, PolicyTermId = 1, BillMethodId = 2, CompanyStateLobId = cslob, NewBusinessStartDate = start, NewBusinessEndDate = end };
 
         var image = Adapter(
             Plan(10, "Monthly CC", new(2024, 1, 1), new(2025, 2, 28)),
@@ -84,6 +84,73 @@ public class QuoteToDiamondAdapterTests {
 
         Assert.Equal(13, image.CurrentPayplanId);
         Assert.Equal(13, image.Policy.Account.BillingPayPlanId);
+    }
+
+    [Fact]
+    public void ConvertQuoteToImage_LeavesBillMethodZeroForTermWithoutOne() {
+        var quote = NewQuote();
+        quote.Term = 12;
+
+        Assert.Equal(0, Adapter().ConvertQuoteToImage(quote).Policy.Account.BillMethodId);
+    }
+
+    [Fact]
+    public void ConvertQuoteToImage_GaragesPOBoxClientAtFirstLocationWithoutGaragingNumber() {
+        var quote = NewQuote();
+        (quote.Locations[0].Address1, quote.GaragingAddress) = ("PO Box 44", 0);
+        quote.Vehicles = [NewVehicle(1)];
+
+        var vehicle = Adapter().ConvertQuoteToImage(quote).LOB.RiskLevel.Vehicles[0];
+
+        Assert.Equal(("Fresno", "93701", 93701), (vehicle.GaragingAddress.Address.City, vehicle.GaragingAddress.Address.Zip, vehicle.TerritoryNum));
+    }
+
+    [Fact]
+    public void ConvertQuoteToImage_UpdatesExistingWorkPhones() {
+        var existing = new DiamondPolicy.Image();
+        existing.PolicyHolder.Name.FirstName = "Ann";
+        existing.PolicyHolder.Phones.Add(new() { TypeId = PhoneType.Business, Number = "(555)000-0001" });
+        existing.Policy.Client = new() { Name = new(), Phones = [new() { TypeId = PhoneType.Business, Number = "(555)000-0001" }] };
+        var quote = NewQuote();
+        quote.Insureds[0].WorkPhone = "555.222.3333";
+        var adapter = Adapter();
+        adapter.LoadExistingImage(existing);
+
+        var image = adapter.ConvertQuoteToImage(quote);
+
+        Assert.Equal("(555)222-3333", Assert.Single(image.PolicyHolder.Phones, X => X.TypeId == PhoneType.Business).Number);
+        Assert.Equal("(555)222-3333", Assert.Single(image.Policy.Client.Phones, X => X.TypeId == PhoneType.Business).Number);
+    }
+
+    [Theory]
+    [InlineData("2015-06-01", "0001-01-01", "2015-06-01")]
+    [InlineData("0001-01-01", "2020-01-01", null)]
+    public void ConvertQuoteToImage_TakesInternationalLicenseDateOrEstimatesIt(string intDateLicensed, string dateLicensed, string expected) {
+        var quote = NewQuote();
+        quote.Drivers = [NewDriver(1)];
+        quote.Drivers[0].LicenseInfo = new() { LicenseState = "IT", MonthsLicensedInternationally = 24, IntDateLicensed = DateTime.Parse(intDateLicensed), DateLicensed = DateTime.Parse(dateLicensed) };
+
+        var licensed = Adapter().ConvertQuoteToImage(quote).LOB.RiskLevel.Drivers[0].Name.DLDate.DateTime;
+
+        // Without an international date, 24 months before today in program time.
+        var date = expected is null ? DateTime.Today.AddMonths(-24) : DateTime.Parse(expected);
+        Assert.InRange(licensed, date.AddDays(-1), date.AddDays(1));
+    }
+
+    [Fact]
+    public void ConvertQuoteToImage_SchedulesCustomEquipmentNotDeletedInPlaceOfExistingItems() {
+        var existing = new DiamondPolicy.Image();
+        existing.LOB.RiskLevel.Vehicles.Add(new() { VehicleNum = new(1), ScheduledItems = [new() { Description = "Special Equipment Item", Amount = 500m }] });
+        var quote = NewQuote(QuoteType.Endorsement);
+        quote.Vehicles = [NewVehicle(1, 1)];
+        quote.Vehicles[0].CustomEquipment = [new() { ItemDescription = "Rims", ItemValue = 500m }, new() { ItemDescription = "Stereo", ItemValue = 300m, IsDeleted = true }];
+        var adapter = Adapter();
+        adapter.LoadExistingImage(existing);
+
+        var vehicle = adapter.ConvertQuoteToImage(quote).LOB.RiskLevel.Vehicles[0];
+
+        Assert.Equal(500m, vehicle.CustomEquipmentAmount);
+        Assert.Equal(["Rims"], vehicle.ScheduledItems.Where(X => X.DetailStatusCode != (int)EditTypeAction.Delete).Select(X => X.Description));
     }
 
     [Fact]

@@ -31,9 +31,9 @@ public abstract class StandInTests : IAsyncLifetime {
     protected Quote GetPolicyByImage(int diamondId, int imageNumber) =>
         Service.GetPolicyByImage(new(new GetPolicyRequest { DiamondId = diamondId, PolicyImageNumber = imageNumber })).ResponseData.Policy;
 
-    /// <summary>Starts an endorsement of policy 1001's in-force image 2, effective in 20 days.</summary>
-    protected ServiceResponse<Quote> StartEndorsement(bool deleteExistingQuote = false) => Service.StartEndorsement(new(new StartEndorsementRequest {
-        DiamondId = 1001, PolicyImageNumber = 2, EffectiveDate = DateTimeOffset.UtcNow.AddDays(20), DeleteExistingQuote = deleteExistingQuote
+    /// <summary>Starts an endorsement of policy 1001's in-force image 2 (or another), effective in 20 days.</summary>
+    protected ServiceResponse<Quote> StartEndorsement(bool deleteExistingQuote = false, int imageNumber = 2) => Service.StartEndorsement(new(new StartEndorsementRequest {
+        DiamondId = 1001, PolicyImageNumber = imageNumber, EffectiveDate = DateTimeOffset.UtcNow.AddDays(20), DeleteExistingQuote = deleteExistingQuote
     }));
 
     /// <summary>The status codes of policy 1001's images, oldest first.</summary>
