@@ -790,7 +790,7 @@ namespace CysaRio.Ralrolor.Persistence
             if (policyNumber > 0)
                 return policyNumber;
 
-            var policyResponse = this.provider.GetPolicyIdNumForCliamControlId(claimControlId);
+            var policyResponse = this.provider.GetPolicyIdNumForClaimControlId(claimControlId);
             if (string.IsNullOrEmpty(policyResponse))
                 return 0;
             var policy = Newtonsoft.Json.JsonConvert.DeserializeObject<Diamond.SDK.Services.Messages.ClaimsService.GetPolicyIdNumForClaimControlId.Response>(policyResponse);
@@ -1256,7 +1256,7 @@ namespace CysaRio.Ralrolor.Persistence
             if (diamondImage == null)
                 throw new Exception("Unable to load future installments. Policy image not found.");
 
-            var response = provider.LoadFutureInstallmenAmount(diamondImage);
+            var response = provider.LoadFutureInstallmentAmount(diamondImage);
             if (string.IsNullOrEmpty(response))
                 throw new Exception("Diamond returned no data for future installment request");
 

@@ -103,7 +103,7 @@ public class DiamondProvider : IDiamondProvider {
 	public string GetPolicyEftInfo(int policyId) => Send("BillingService", nameof(GetPolicyEftInfo), new { policyId });
 	public string GetPolicyHistory(int diamondPolicyId) => Send("PolicyService", nameof(GetPolicyHistory), new { diamondPolicyId });
 	public string GetPolicyNotes(int policyId) => Send("NotesService", nameof(GetPolicyNotes), new { policyId });
-	public string GetPolicyIdNumForCliamControlId(int claimControlId) => Send("ClaimsService", nameof(GetPolicyIdNumForCliamControlId), new { claimControlId });
+	public string GetPolicyIdNumForClaimControlId(int claimControlId) => Send("ClaimsService", nameof(GetPolicyIdNumForClaimControlId), new { claimControlId });
 	public string GetSystemData() => Send("UtilityService", nameof(GetSystemData), null);
 	public string GetSystemDate() => Send("UtilityService", nameof(GetSystemDate), null);
 	public string GetVersionData(int versionId) => Send("UtilityService", nameof(GetVersionData), new { versionId });
@@ -118,7 +118,7 @@ public class DiamondProvider : IDiamondProvider {
 	public string LoadClaimList(string policyNumber) => Send("ClaimsService", nameof(LoadClaimList), new { policyNumber });
 	public string LoadCustomerAndPaymentProfiles(int PolicyID, int ClientID) => Send("CreditCardService", nameof(LoadCustomerAndPaymentProfiles), new { PolicyID, ClientID });
 	public string LoadEFTInformation(int PolicyID) => Send("BillingService", nameof(LoadEFTInformation), new { PolicyID });
-	public string LoadFutureInstallmenAmount(Image image) => Send("BillingService", nameof(LoadFutureInstallmenAmount), new { image });
+	public string LoadFutureInstallmentAmount(Image image) => Send("BillingService", nameof(LoadFutureInstallmentAmount), new { image });
 	public string LoadImage(int diamondPolicyId, int endorsementId) => Send("PolicyService", nameof(LoadImage), new { diamondPolicyId, endorsementId });
 	public string LoadPrintHistory(int policyId, int policyImageNumber) => Send("PrintingService", nameof(LoadPrintHistory), new { policyId, policyImageNumber });
 	public string MakePayment(string policyNumber, decimal amount) => Send("BillingService", nameof(MakePayment), new { policyNumber, amount });
@@ -134,7 +134,7 @@ public class DiamondProvider : IDiamondProvider {
 	public string SearchByEmail(string email) => Send("PolicyService", nameof(SearchByEmail), new { email });
 	public string SearchByName(string firstName, string lastName, int maximumResultCount, bool excludeCancelledPolicies, bool allowPartialMatches, DateTime? birthDate) => Send("PolicyService", nameof(SearchByName), new { firstName, lastName, maximumResultCount, excludeCancelledPolicies, allowPartialMatches, birthDate });
 	public string SearchByName(string firstName, string lastName, int maximumResultCount, bool excludeCancelledPolicies, bool allowPartialMatches) => SearchByName(firstName, lastName, maximumResultCount, excludeCancelledPolicies, allowPartialMatches, null);
-	public string SearchByPhoneNumber(string phoneNumber, bool excludeCancelledPolicies, bool allowPatrialMatches) => Send("PolicyService", nameof(SearchByPhoneNumber), new { phoneNumber, excludeCancelledPolicies, allowPatrialMatches });
+	public string SearchByPhoneNumber(string phoneNumber, bool excludeCancelledPolicies, bool allowPartialMatches) => Send("PolicyService", nameof(SearchByPhoneNumber), new { phoneNumber, excludeCancelledPolicies, allowPartialMatches });
 	public string SearchByPolicyNumber(string policyNumber, int maximumResultCount, bool excludeCancelledPolicies, bool allowPartialMatches) => Send("PolicyService", nameof(SearchByPolicyNumber), new { policyNumber, maximumResultCount, excludeCancelledPolicies, allowPartialMatches });
 	public string SetDefaultToken(int ClientID, int policyId, string Token) => Send("CreditCardService", nameof(SetDefaultToken), new { ClientID, policyId, Token });
 	public string SubmitApplication(Image image, int companyId, int lobId, int stateId) => Send("PolicyService", nameof(SubmitApplication), new { image, companyId, lobId, stateId });

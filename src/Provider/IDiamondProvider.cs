@@ -56,7 +56,7 @@ namespace CysaRio.Ralrolor.Provider
         /// <summary>
         /// Takes a claim control id and returns the policy id and image number for it.
         /// </summary>
-        string GetPolicyIdNumForCliamControlId(int claimControlId);
+        string GetPolicyIdNumForClaimControlId(int claimControlId);
         string GetSecurityToken();
         string GetSystemData();
         string GetSystemDate();
@@ -72,7 +72,7 @@ namespace CysaRio.Ralrolor.Provider
         string LoadClaimList(string policyNumber);
         string LoadCustomerAndPaymentProfiles(int PolicyID, int ClientID);
         string LoadEFTInformation(int PolicyID);
-        string LoadFutureInstallmenAmount(Image image);
+        string LoadFutureInstallmentAmount(Image image);
         string LoadImage(int diamondPolicyId, int endorsementId);
         string LoadPrintHistory(int policyId, int policyImageNumber);
         string MakePayment(string policyNumber, decimal amount);
@@ -104,7 +104,7 @@ namespace CysaRio.Ralrolor.Provider
         /// <summary>
         /// Takes an excludeCancelledPolicies flag that the persistence method does not expose.
         /// </summary>
-        string SearchByPhoneNumber(string phoneNumber, bool excludeCancelledPolicies, bool allowPatrialMatches);
+        string SearchByPhoneNumber(string phoneNumber, bool excludeCancelledPolicies, bool allowPartialMatches);
         string SearchByPolicyNumber(string policyNumber, int maximumResultCount, bool excludeCancelledPolicies, bool allowPartialMatches);
         /// <summary>
         /// ClientID comes before policyId here; the persistence method takes them the other way

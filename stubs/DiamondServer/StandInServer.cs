@@ -260,7 +260,7 @@ public static class StandInServer {
 		On("PolicyService/SearchByPhoneNumber", d => {
 			var digits = Digits(d.A<string>("phoneNumber"));
 			if (digits.Length == 0) throw new Fail(400, "A phone number is required");
-			bool partial = d.A<bool>("allowPatrialMatches");
+			bool partial = d.A<bool>("allowPartialMatches");
 			return Search(p => p.Current.PolicyHolder.Phones.Any(x => partial ? Digits(x.Number).Contains(digits) : Digits(x.Number) == digits), d.A<bool>("excludeCancelledPolicies"));
 		});
 		On("PolicyService/SearchByPolicyNumber", d => {
@@ -309,7 +309,7 @@ public static class StandInServer {
 			infos.AddRange(s.Open(s.Policy(d.A<int>("diamondPolicyId"))).Take(1).Select(o => new AccountInfo { DueDate = new InsDateTime(o.Date) }));
 			return new Bill.GetAccountInfo.ResponseData { AccountInfos = infos };
 		});
-		On("BillingService/LoadFutureInstallmenAmount", d => new Bill.LoadPreview.ResponseData { BillingData = Preview(PolicyOf(d, "image")) });
+		On("BillingService/LoadFutureInstallmentAmount", d => new Bill.LoadPreview.ResponseData { BillingData = Preview(PolicyOf(d, "image")) });
 		On("BillingService/CreateMultipleShortPreviewInvoices", d => new Bill.LoadPreview.ResponseData { BillingData = Preview(PolicyOf(d, "image")) });
 		On("BillingService/ApplyCash", d => {
 			AddCash(s.Policy(d.A<int>("diamondId")), d.A<decimal>("amount"), d.A<DateTime>("checkDate"));
@@ -486,7 +486,7 @@ public static class StandInServer {
 			var c = ByControl(d.A<int>("claimControlId"));
 			return new { s.Policy(c.PolicyId).Image(c.PolicyImageNum).LOB.RiskLevel.Vehicles };
 		});
-		On("ClaimsService/GetPolicyIdNumForCliamControlId", d => {
+		On("ClaimsService/GetPolicyIdNumForClaimControlId", d => {
 			var c = ByControl(d.A<int>("claimControlId"));
 			return new Claims.GetPolicyIdNumForClaimControlId.ResponseData { PolicyId = c.PolicyId, PolicyImageNum = c.PolicyImageNum };
 		});
