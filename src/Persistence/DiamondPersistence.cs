@@ -241,7 +241,7 @@ namespace CysaRio.Ralrolor.Persistence
         public void PromoteQuoteToPending(int diamondId, int policyImageNumber)
         {
             string response = provider.PromoteQuoteToPending(diamondId, policyImageNumber);
-            var transaction = Newtonsoft.Json.JsonConvert.DeserializeObject<Diamond.SDK.Services.Messages.PolicyService.PromoteQuoteToPending.Response>(response);
+            Newtonsoft.Json.JsonConvert.DeserializeObject<Diamond.SDK.Services.Messages.PolicyService.PromoteQuoteToPending.Response>(response);
 
         }
 
@@ -393,7 +393,7 @@ namespace CysaRio.Ralrolor.Persistence
             {
                 foreach (var payment in data.ResponseData.Cash)
                 {
-                    var vmCash = summary.Payments.FluentAdd((new DiamondPayment()));
+                    var vmCash = summary.Payments.FluentAdd(new DiamondPayment());
                     vmCash.DateAdded = payment.CheckDate.DateTime;
                     // A payment with no check date falls back to its added date. If both are
                     // missing, DateAdded stays MinValue.
@@ -422,7 +422,7 @@ namespace CysaRio.Ralrolor.Persistence
                         // A due date already present in ScheduledInstallments is not added twice.
                         if (!summary.ScheduledInstallments.Any(X => X.DateAdded.DateTime == payment.First().DueDate))
                         {
-                            var vm = summary.ScheduledInstallments.FluentAdd((new DiamondPayment()));
+                            var vm = summary.ScheduledInstallments.FluentAdd(new DiamondPayment());
                             vm.DateAdded = new DateTimeOffset(payment.First().DueDate);
                             vm.Amount = payment.Sum(x => string.IsNullOrWhiteSpace(x.Total) ? 0m : Convert.ToDecimal(x.Total));
                         }
@@ -434,10 +434,10 @@ namespace CysaRio.Ralrolor.Persistence
             if (!string.IsNullOrEmpty(accountResponse))
             {
 
-                dynamic billingAccNotes = JsonConvert.DeserializeObject(accountResponse);
+                dynamic accountBalance = JsonConvert.DeserializeObject(accountResponse);
                 // The balance is read dynamically. If the current balance is missing, it becomes
                 // 0.
-                summary.Balance = (decimal)(billingAccNotes.ResponseData?.AccountBalance?.Current ?? 0);
+                summary.Balance = (decimal)(accountBalance.ResponseData?.AccountBalance?.Current ?? 0);
 
                 // Account info is only requested once a balance response exists. The due date
                 // comes from the first account info returned.
@@ -483,7 +483,6 @@ namespace CysaRio.Ralrolor.Persistence
             imageResponse = PreprocessDiamondJson(imageResponse);
 
             var image = Newtonsoft.Json.JsonConvert.DeserializeObject<Diamond.SDK.Services.Messages.PolicyService.LoadImage.Response>(imageResponse, settings).ResponseData.Image;
-            int versionId = image.VersionId;
 
             vm = this.ConvertImageToQuote(image);
             ToCache(key, vm);
@@ -519,10 +518,10 @@ namespace CysaRio.Ralrolor.Persistence
             var program = GetPrograms().FirstOrDefault(X => X.ProgramId == quote.ProgramId);
             // The effective date is converted to program time before it is sent, which is the rate
             // date Diamond evaluates.
-            DateTime dtFriendlyDate = quote.EffectiveDate.ToProgramTime(program).DateTime;
+            DateTime rateDate = quote.EffectiveDate.ToProgramTime(program).DateTime;
 
             // Submit to Diamond
-            string ratedResponse = this.provider.RateOnly(image, companyId, stateId, lobId, transactionTypeId, dtFriendlyDate);
+            string ratedResponse = this.provider.RateOnly(image, companyId, stateId, lobId, transactionTypeId, rateDate);
             if (string.IsNullOrEmpty(ratedResponse))
                 throw new Exception("No response form policy management system for rate request");
 
@@ -649,9 +648,9 @@ namespace CysaRio.Ralrolor.Persistence
         public List<Loss> GetClaims(string policyNumber)
         {
             string key = WrapKey($"ClaimsPolicyNumber_{policyNumber}");
-            List<Loss> thisChunk = FromCache<List<Loss>>(key);
-            if (thisChunk != null)
-                return thisChunk;
+            List<Loss> claims = FromCache<List<Loss>>(key);
+            if (claims != null)
+                return claims;
 
             var claimListResponse = this.provider.LoadClaimList(policyNumber);
             var model = Newtonsoft.Json.JsonConvert.DeserializeObject<Diamond.SDK.Services.Messages.ClaimsService.LoadClaimsList.Response>(claimListResponse);
@@ -663,18 +662,17 @@ namespace CysaRio.Ralrolor.Persistence
             if (model.ResponseData.ClaimsList.Count < 1)
                 return new List<Loss>();
 
-            List<Loss> ThisReturn = new List<Loss>();
+            claims = new List<Loss>();
             foreach(var claimItem in model.ResponseData.ClaimsList)
             {
                 // Each claim is loaded by its own inquiry call, and its cache entry is used where
                 // present. Claims whose inquiry returns null are skipped.
                 var thisLoss = LoadClaimInquiry(claimItem.ClaimNumber);
                 if (thisLoss != null)
-                    ThisReturn.Add(thisLoss);
+                    claims.Add(thisLoss);
             }
-            thisChunk = ThisReturn;
-            ToCache(key, thisChunk);
-            return thisChunk;
+            ToCache(key, claims);
+            return claims;
         }
 
         public int GetCompanyStateLobId(int companyId, int stateId, int lobId)
@@ -700,9 +698,9 @@ namespace CysaRio.Ralrolor.Persistence
                         systemData: this.GetSystemData())
                     .ConvertQuoteToImage(quote);
 
-            // The image is stamped with transaction type 2, the received time in server local
-            // time, and the new-business workflow queue before submission.
-            image.TransactionTypeId = 2;
+            // The image is stamped with the new-business transaction type, the received time in
+            // server local time, and the new-business workflow queue before submission.
+            image.TransactionTypeId = (int)TransType.NewBusiness;
             image.ReceivedDate = new InsDateTime(DateTime.Now);
             image.WorkflowQueueId = NB_WORKFLOW_QUEUE;
 
@@ -832,7 +830,7 @@ namespace CysaRio.Ralrolor.Persistence
                 // one-argument overload passes 4.
                 if (item.PrintRecipients.ToList().Any(X => X.PrintRecipientId == recipientTypeId))
                 {
-                    var doc = returnItems.FluentAdd((new PolicyDocument()));
+                    var doc = returnItems.FluentAdd(new PolicyDocument());
 
                     doc.Uuid = Guid.NewGuid().ToString();
                     doc.DiamondPolicyId = item.PolicyId;
@@ -976,8 +974,6 @@ namespace CysaRio.Ralrolor.Persistence
             response = response.Replace("_buffer", "FileBytes");
 
             var data = Newtonsoft.Json.JsonConvert.DeserializeObject<Diamond.SDK.Services.Messages.AttachmentService.AttachFile.Response>(response);
-            var convertedStr = JsonConvert.SerializeObject(data);
-            var attachmentStr = JsonConvert.SerializeObject(data.ResponseData.Attachment);
 
             return data.ResponseData.Attachment.FileBytes;
         }
@@ -1129,9 +1125,9 @@ namespace CysaRio.Ralrolor.Persistence
         public object LoadCustomerAndPaymentProfiles(int policyID, int clientID)
         {
 
-            string ProfileResponse = provider.LoadCustomerAndPaymentProfiles(policyID, clientID);
+            string profileResponse = provider.LoadCustomerAndPaymentProfiles(policyID, clientID);
 
-            var vm = Newtonsoft.Json.JsonConvert.DeserializeObject<Diamond.SDK.Services.Messages.CreditCardService.LoadCustomerAndPaymentProfiles.Response>(ProfileResponse);
+            var vm = Newtonsoft.Json.JsonConvert.DeserializeObject<Diamond.SDK.Services.Messages.CreditCardService.LoadCustomerAndPaymentProfiles.Response>(profileResponse);
 
             return vm;
         }
@@ -1186,8 +1182,7 @@ namespace CysaRio.Ralrolor.Persistence
             var ccType = 0;
             // Card types match case-insensitively; "amex" and "americanexpress" both map to 4.
             // Unknown types are sent as 0.
-            string match = cardType.ToLower();
-            switch (match)
+            switch (cardType.ToLower())
             {
                 case "visa":
                     ccType = 2;
@@ -1231,22 +1226,19 @@ namespace CysaRio.Ralrolor.Persistence
 
             // The existing EFT account id is fetched first so the save updates that account. If
             // none is found, 0 is passed.
-            string iGetPolicyEFTResponse = provider.GetPolicyEftInfo(policyId);
-            int thisEFTID = 0;
-            if (!string.IsNullOrEmpty(iGetPolicyEFTResponse))
+            string eftResponse = provider.GetPolicyEftInfo(policyId);
+            int eftAccountId = 0;
+            if (!string.IsNullOrEmpty(eftResponse))
             {
-                var eftItem = Newtonsoft.Json.JsonConvert.DeserializeObject<Diamond.SDK.Services.Messages.BillingService.GetPolicyEftInfo.Response>(iGetPolicyEFTResponse);
-                thisEFTID = eftItem?.ResponseData?.Eft?.EftAccountId ?? 0;
+                var eftItem = Newtonsoft.Json.JsonConvert.DeserializeObject<Diamond.SDK.Services.Messages.BillingService.GetPolicyEftInfo.Response>(eftResponse);
+                eftAccountId = eftItem?.ResponseData?.Eft?.EftAccountId ?? 0;
             }
-            string thisResponse = provider.SavePolicyEFTInfo(policyId, policyImageNumber, routingNumber, accountNumber, nameOfInstitution, nameOnAccount, deductionDay, thisEFTID);
+            string thisResponse = provider.SavePolicyEFTInfo(policyId, policyImageNumber, routingNumber, accountNumber, nameOfInstitution, nameOnAccount, deductionDay, eftAccountId);
             if (string.IsNullOrEmpty(thisResponse))
                 throw new Exception("No response from policy management system saving policy EFT Info");
 
-            int thisReturn = 0;
             var item = Newtonsoft.Json.JsonConvert.DeserializeObject<Diamond.SDK.Services.Messages.BillingService.SavePolicyEftInfo.Response>(thisResponse);
-            thisReturn = item?.ResponseData.EftAccountId ?? 0;
-
-            return thisReturn;
+            return item?.ResponseData.EftAccountId ?? 0;
         }
 
         public BillingData LoadFutureInstallments(int policyId, int policyImageNumber)
@@ -1290,9 +1282,9 @@ namespace CysaRio.Ralrolor.Persistence
                     .Where(future => future.Description.Contains("Service Charge"));
                 if (serviceCharges.Any())
                 {
-                    var thisFee = X.Fees.FluentAdd((new Fee()));
+                    var thisFee = X.Fees.FluentAdd(new Fee());
                     thisFee.Description = "Service Charge";
-                    thisFee.Amount = serviceCharges.Sum((charge => charge.Amount));
+                    thisFee.Amount = serviceCharges.Sum(charge => charge.Amount);
                 }
 
                 var motorClubItems = futures
@@ -1300,9 +1292,9 @@ namespace CysaRio.Ralrolor.Persistence
                     .Where(future => future.Description.Contains("Motor Club Fee"));
                 if (motorClubItems.Any())
                 {
-                    var thisFee = X.Fees.FluentAdd((new Fee()));
+                    var thisFee = X.Fees.FluentAdd(new Fee());
                     thisFee.Description = "Motor Club Fee";
-                    thisFee.Amount = motorClubItems.Sum((charge => charge.Amount));
+                    thisFee.Amount = motorClubItems.Sum(charge => charge.Amount);
                 }
 
                 var policyItems = futures
@@ -1310,9 +1302,9 @@ namespace CysaRio.Ralrolor.Persistence
                     .Where(future => future.Description.Contains("Policy Fee"));
                 if (policyItems.Any())
                 {
-                    var thisFee = X.Fees.FluentAdd((new Fee()));
+                    var thisFee = X.Fees.FluentAdd(new Fee());
                     thisFee.Description = "Policy Fee";
-                    thisFee.Amount = policyItems.Sum((charge => charge.Amount));
+                    thisFee.Amount = policyItems.Sum(charge => charge.Amount);
                 }
             });
 
@@ -1374,13 +1366,9 @@ namespace CysaRio.Ralrolor.Persistence
         /// </summary>
         public int CancelPolicy(int diamondId, int policyImageNumber, DateTime effectiveDate, string remarks = "", string reference = "")
         {
-            int PolicyId = diamondId;
-            int PolicyImgNumber = policyImageNumber;
-            DateTime EffectiveDate = effectiveDate;
-
             // Cancellation submits the transaction and then issues the returned image directly.
             // The number returned is the new image's number.
-            string submitResponse = provider.SubmitTransaction(PolicyId, PolicyImgNumber, EffectiveDate, TransType.Cancellation, TransSource.Policy, 10002, remarks, false);
+            string submitResponse = provider.SubmitTransaction(diamondId, policyImageNumber, effectiveDate, TransType.Cancellation, TransSource.Policy, 10002, remarks, false);
 
             var submit = Newtonsoft.Json.JsonConvert.DeserializeObject<Diamond.SDK.Services.Messages.TransactionService.SubmitTransaction.Response>(submitResponse);
 
@@ -1445,22 +1433,22 @@ namespace CysaRio.Ralrolor.Persistence
             // its own entry. Company 3, LOB 7 on 2024-05-01 keys as
             // "Company_3_lobId_7_Image_05012024".
             string key = WrapKey($"Company_{companyId}_lobId_{lobId}_Image_{policyEffectiveDate.ToString("MMddyyyy")}");
-            int thisChunk = FromCache<int>(key);
+            int versionId = FromCache<int>(key);
             // A cached zero is treated as a miss, so a date with no valid version always re-scans
             // the system data.
-            if (thisChunk > 0) return thisChunk;
+            if (versionId > 0) return versionId;
 
-            var ThisListItem = GetSystemData();
+            var systemData = GetSystemData();
             // A version matches when the company and LOB agree and StartDate <= effective date <=
             // EndDate, with both ends inclusive. If ranges overlap, the first match in list order
             // wins.
-            var valid = ThisListItem.Versions.FirstOrDefault(X => X.LobId == lobId && X.CompanyId == companyId && X.StartDate <= policyEffectiveDate && X.EndDate >= policyEffectiveDate);
-            thisChunk = valid?.VersionId ?? 0;
+            var valid = systemData.Versions.FirstOrDefault(X => X.LobId == lobId && X.CompanyId == companyId && X.StartDate <= policyEffectiveDate && X.EndDate >= policyEffectiveDate);
+            versionId = valid?.VersionId ?? 0;
 
             // The result is cached even when it is zero, but the lookup above ignores zeros, so a
             // missing version is looked up again on every call.
-            ToCache(key, thisChunk);
-            return thisChunk;
+            ToCache(key, versionId);
+            return versionId;
         }
 
         public DiamondSystemData GetSystemData()
@@ -1469,7 +1457,7 @@ namespace CysaRio.Ralrolor.Persistence
             var item = FromCache<DiamondSystemData>(key);
             // Cached system data is reused only when it is non-null and not equal to the type's
             // default value; otherwise it is fetched again and re-cached under the same key.
-            if (item != null! && !item.Equals(default))
+            if (item != null && !item.Equals(default))
             {
                 return item;
             }
