@@ -465,9 +465,7 @@ public class DiamondService(ILogger<DiamondService> logger, IDiamondPersistence 
             var firstName = request.RequestData.FirstName;
             var lastName = request.RequestData.LastName;
             var count = request.RequestData.MaximumResultCount;
-            // The ExcludeCancelledPolicies flag is passed into the persistence argument in this
-            // position.
-            var searchForChangeInProgress = request.RequestData.ExcludeCancelledPolicies;
+            var excludeCancelledPolicies = request.RequestData.ExcludeCancelledPolicies;
             var partials = request.RequestData.AllowPartialMatches;
             var birthdate = request.RequestData.BirthDate;
 
@@ -482,7 +480,7 @@ public class DiamondService(ILogger<DiamondService> logger, IDiamondPersistence 
                 throw new Exception("Provided name must be greater than 1 character.");
             }
 
-            response.ResponseData = this.persistence.SearchByName(firstName, lastName, count, searchForChangeInProgress, partials, birthdate);
+            response.ResponseData = this.persistence.SearchByName(firstName, lastName, count, excludeCancelledPolicies, partials, birthdate);
         }
         catch (Exception ex) {
             this.logger.LogError(ex, ex.Message);
@@ -594,7 +592,6 @@ public class DiamondService(ILogger<DiamondService> logger, IDiamondPersistence 
         var response = new ServiceResponse<int>();
 
         try {
-            var diamondNumber = request.RequestData.PolicyNumber;
             var policyId = request.RequestData.PolicyId;
             var imageNumber = request.RequestData.PolicyImageNumber;
             var routingNumber = request.RequestData.RoutingNumber;
@@ -603,7 +600,7 @@ public class DiamondService(ILogger<DiamondService> logger, IDiamondPersistence 
             var name = request.RequestData.NameOnAccount;
             var institution = request.RequestData.NameOfInstitution;
 
-            // Returns the value from SavePolicyEFTInfo. The policy number read above is not sent.
+            // Returns the value from SavePolicyEFTInfo. The request's policy number is not sent.
             response.ResponseData = persistence.SavePolicyEFTInfo(policyId, imageNumber, routingNumber, accountNumber, institution, name, deductionDay);
         }
         catch (Exception ex) {
@@ -646,7 +643,6 @@ public class DiamondService(ILogger<DiamondService> logger, IDiamondPersistence 
             // caught below and returned as an error.
             var program = GetPrograms().FirstOrDefault(X => X.ProgramId == quote.ProgramId)!;
 
-            var state = program.State;
             var lob = program.LineOfBusiness;
 
             // A missing QuoteType means SaveAndRate. Any other value only saves through SaveRate
@@ -840,13 +836,13 @@ public class DiamondService(ILogger<DiamondService> logger, IDiamondPersistence 
                 // entry with status "QT" is deleted, the thread then blocks for 15 seconds, and
                 // the endorsement is started once more.
                 if (diamondApiException.Message.Contains("pending quote", StringComparison.CurrentCultureIgnoreCase)) {
-                    var hList = persistence.GetPolicyHistory(diamondId)?.Where(X => X.Status == "QT").ToList() ?? [];
-                    if (hList.IsNullOrEmpty()) {
+                    var pendingQuotes = persistence.GetPolicyHistory(diamondId)?.Where(X => X.Status == "QT").ToList() ?? [];
+                    if (pendingQuotes.IsNullOrEmpty()) {
                         const string detailNote = "Unable to locate and remove existing pending quotes";
                         logger.LogError(detailNote);
                         _ = response.AddError(detailNote);
                     } else {
-                        hList.ForEach(history => {
+                        pendingQuotes.ForEach(history => {
                             persistence.DeleteQuote(history.PolicyId, history.PolicyImageNum);
                         });
                         Thread.Sleep(15_000);
