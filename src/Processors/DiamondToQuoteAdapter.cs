@@ -408,11 +408,11 @@ public abstract class DiamondToQuoteAdapter(CatalogService catalogService, Diamo
 
     // ProgramVersionId must already be set here, since the status catalog is looked up by program
     // and version.
-    Quote.PolicyStatusId = MapPolicyStatus(image.Policy.PolicyCurrentStatusId, out var IsCancelled);
+    Quote.PolicyStatusId = MapPolicyStatus(image.Policy.PolicyCurrentStatusId, out var isCancelled);
     Quote.Metadata.Set("DiamondImageStatus", MapPolicyImageStatus(image.PolicyStatusCodeId));
 
     // Cancel status
-    if (IsCancelled)
+    if (isCancelled)
     {
       // note the framework specifies a cancel date, so on the remote chance we need to derive
       // their model object to DB model as a new program with no cancel date, the cancel date
@@ -426,7 +426,7 @@ public abstract class DiamondToQuoteAdapter(CatalogService catalogService, Diamo
     // due to this we will manually check and set policies as expired as needed
     else if (
       Quote.ExpirationDate() < DateTimeOffset.Now
-      && image.Policy.PolicyCurrentStatusId == 1 //Manually expire active policies that have expired
+      && image.Policy.PolicyCurrentStatusId == (int)Policy_Statuses.InForce //Manually expire active policies that have expired
     )
       Quote.PolicyStatusId = MapPolicyStatus((int)Policy_Statuses.Expired, out _);
     // underwriting information
@@ -473,7 +473,7 @@ public abstract class DiamondToQuoteAdapter(CatalogService catalogService, Diamo
     // Seconds are dropped and the server's UTC offset on that date and time is stamped on before
     // conversion; for date 2024-03-15 and time 12:30 with a -4 offset, the value is 2024-03-15
     // 12:30 -04:00 before ToProgramTime.
-    DateTimeOffset newDateTimeOffsetType = new(
+    DateTimeOffset serverDate = new(
       dateTime.Year,
       dateTime.Month,
       dateTime.Day,
@@ -484,7 +484,7 @@ public abstract class DiamondToQuoteAdapter(CatalogService catalogService, Diamo
     );
 
     // takes the converted UTC time and adjusts it back to the program's time.
-    return newDateTimeOffsetType.ToProgramTime(programId);
+    return serverDate.ToProgramTime(programId);
   }
 
   /// <summary>
@@ -552,13 +552,7 @@ public abstract class DiamondToQuoteAdapter(CatalogService catalogService, Diamo
       quotevehicle.CostNewAmount = (int)Math.Round(vehicle.CostNew, 0);
     quotevehicle.AnnualMileage = vehicle.AnnualMiles;
     quotevehicle.HasRecoveryDevice = vehicle.AntitheftDisc;
-    var isLeased = false;
-    if (vehicle.Leased == true)
-    {
-      isLeased = vehicle.Leased;
-    }
-
-    quotevehicle.OwnershipTypeId = MapOwnershipType(isLeased);
+    quotevehicle.OwnershipTypeId = MapOwnershipType(vehicle.Leased);
 
     quotevehicle.LicensePlate = vehicle.LicensePlateNumber;
     quotevehicle.HasDaytimeRunningLights = vehicle.DayRunLightId == 1;
@@ -796,10 +790,10 @@ public abstract class DiamondToQuoteAdapter(CatalogService catalogService, Diamo
       .FirstOrDefault(X => X.DiamondId == diamondId)
       ?.PerformanceTypeId ?? 0;
 
-  protected virtual int MapRestraintTypes(int DiamondId) =>
+  protected virtual int MapRestraintTypes(int diamondId) =>
     Lookup
       .GetRestraintTypes(Quote.ProgramId, Quote.ProgramVersionId)
-      .FirstOrDefault(X => X.DiamondId == DiamondId)
+      .FirstOrDefault(X => X.DiamondId == diamondId)
       ?.RestraintTypeId ?? 0;
 
   public virtual int MapPolicyStatus(int diamondId, out bool isCancelled)
