@@ -27,7 +27,6 @@ namespace CysaRio.Ralrolor.Processors
         protected readonly IDiamondInterestListPersistence additionalInterestPersistence;
         protected readonly IDiamondAgencyPersistence agencyPersistence;
         protected readonly CatalogService Lookup;
-        private Quote _quote;
 
         public QuoteToDiamondAdapter(CatalogService catalogService, IDiamondInterestListPersistence additionalInterestPersistence, IDiamondAgencyPersistence agencyPersistence, int cSLOB, dynamic versionData, dynamic systemData)
         {
@@ -42,7 +41,7 @@ namespace CysaRio.Ralrolor.Processors
         protected int CSLOB { get; set; }
         protected CysaRio.Ralrolor.Entities.DiamondSystemData SystemData { get; set; }
         protected CysaRio.Ralrolor.Entities.DiamondVersionData VersionData { get; set; }
-        public Quote Quote { get => _quote; set => _quote = value; }
+        public Quote Quote { get; set; }
         public Diamond.Common.Objects.Policy.Image Image { get; set; }
         public int VersionId { get; set; }
         public bool IsEndorsement { get => Quote.QuoteTypeId == QuoteType.Endorsement; }
@@ -53,15 +52,15 @@ namespace CysaRio.Ralrolor.Processors
         /// "(555)123-4567". Any other count, including an eleven-digit number with a leading 1,
         /// returns an empty string.
         /// </summary>
-        protected virtual string ToDiamondPhone(string p)
+        protected virtual string ToDiamondPhone(string number)
         {
-            string temp = Regex.Replace(p, "[^0-9]", "");
+            string digits = Regex.Replace(number, "[^0-9]", "");
             
-            if(temp.Length != 10)
+            if(digits.Length != 10)
             {
                 return string.Empty;
             }
-            return string.Format("({0}){1}-{2}", temp.Substring(0, 3), temp.Substring(3, 3), temp.Substring(6, 4));
+            return string.Format("({0}){1}-{2}", digits.Substring(0, 3), digits.Substring(3, 3), digits.Substring(6, 4));
         }
         /// <summary>
         /// Every phone built here is marked as an Add.
@@ -438,9 +437,9 @@ namespace CysaRio.Ralrolor.Processors
             }
             ApplySR22Filing(diamond_driver, portal_driver);
 
-            String tmpMaritalStatus = Lookup.GetMaritalStatuses(this.Quote.ProgramId, this.Quote.ProgramVersionId)?.FirstOrDefault(X => X.MaritalStatusId == portal_driver.MaritalStatusId)?.Code ?? string.Empty;
+            String maritalStatusCode = Lookup.GetMaritalStatuses(this.Quote.ProgramId, this.Quote.ProgramVersionId)?.FirstOrDefault(X => X.MaritalStatusId == portal_driver.MaritalStatusId)?.Code ?? string.Empty;
 
-            diamond_driver.Name.MaritalStatusId = MapMaritalStatus(tmpMaritalStatus);
+            diamond_driver.Name.MaritalStatusId = MapMaritalStatus(maritalStatusCode);
 
             // Deduplication runs before violations are added, so duplicates flagged as deleted are
             // filtered out just below.
@@ -620,8 +619,8 @@ namespace CysaRio.Ralrolor.Processors
 
                 this.Image.LOB.RiskLevel.Drivers.Add(diamond_driver);
                 diamond_driver.SetIsNewValue(true);
-                // New excluded drivers on endorsements are numbered here. Lines 560–561 set the
-                // same values again for every driver.
+                // New excluded drivers on endorsements are numbered here. The same values are set
+                // again for every driver below.
                 if (IsEndorsement)
                 {
                     diamond_driver.DriverDisplayNum = portal_driver.DriverNumber;
@@ -779,9 +778,7 @@ namespace CysaRio.Ralrolor.Processors
                 // the policy number contains "AGX". Otherwise the modifier is left unchanged.
                 if(IsEndorsement && Quote.PolicyNumber.Contains("AGX"))
                 {
-                    Diamond.Common.Objects.Policy.Modifier MotorclubModifier = null;
-
-                    MotorclubModifier = Image.LOB.PolicyLevel.Modifiers.Find(M => M.ModifierTypeId == 89 && M.ModifierGroupId == 4 && M.ModifierLevelId == 1);
+                    Diamond.Common.Objects.Policy.Modifier MotorclubModifier = Image.LOB.PolicyLevel.Modifiers.Find(M => M.ModifierTypeId == 89 && M.ModifierGroupId == 4 && M.ModifierLevelId == 1);
                     if (MotorclubModifier != null)
                     {
                         MotorclubModifier.CheckboxSelected = false;
@@ -833,18 +830,18 @@ namespace CysaRio.Ralrolor.Processors
         {
             // The client address comes from the mailing location, falling back to the garaging
             // location. It is null when neither matches a location that is not deleted.
-            var add = Quote.Locations.FirstOrDefault(X => !X.IsDeleted && X.LocationNumber == Quote.MailingAddress);
-            if (add == null)
+            var location = Quote.Locations.FirstOrDefault(X => !X.IsDeleted && X.LocationNumber == Quote.MailingAddress);
+            if (location == null)
             {
-                add = Quote.Locations.FirstOrDefault(X => !X.IsDeleted && X.LocationNumber == Quote.GaragingAddress);
+                location = Quote.Locations.FirstOrDefault(X => !X.IsDeleted && X.LocationNumber == Quote.GaragingAddress);
             }
 
-            if (add == null)
+            if (location == null)
             {
                 return null;
             }
 
-            return ConvertLocation(add);
+            return ConvertLocation(location);
         }
         public virtual void AddClient()
         {
@@ -893,11 +890,8 @@ namespace CysaRio.Ralrolor.Processors
             var insured = Quote.Insureds.FirstOrDefault(X => !X.IsDeleted);
             // An existing policy holder is kept and updated in place, so ids held by the image
             // survive on endorsements.
-            var existingCertificateHolder = this.Image.PolicyHolder;
-
             if (!this.Image.PolicyHolder.IsEmpty)
             {
-                this.Image.PolicyHolder = existingCertificateHolder;
                 this.Image.PolicyHolder.SetIsNewValue(false);
             }
             else
@@ -1224,8 +1218,7 @@ namespace CysaRio.Ralrolor.Processors
 
             // An existing garaging address object is reused and its fields are overwritten. A new
             // one is created only when missing.
-            var garaging_address = diamond_vehicle.GaragingAddress;
-            if (garaging_address == null)
+            if (diamond_vehicle.GaragingAddress == null)
             {
                 diamond_vehicle.GaragingAddress = new Diamond.Common.Objects.Policy.GaragedAddress();
                 diamond_vehicle.GaragingAddress.DetailStatusCode = (int)Diamond.Common.Enums.EditTypeAction.Add;
@@ -1236,7 +1229,6 @@ namespace CysaRio.Ralrolor.Processors
             }
             else
             {
-                diamond_vehicle.GaragingAddress = garaging_address;
                 if (diamond_vehicle.GaragingAddress.Address == null)
                 {
                     diamond_vehicle.GaragingAddress.Address = new Diamond.Common.Objects.Address();
@@ -1304,7 +1296,7 @@ namespace CysaRio.Ralrolor.Processors
             //get values
             var liabilitySymbol = portal_vehicle.Symbols.FirstOrDefault(X => X.SymbolTypeId == VehicleSymbolTypes.Liability);
             var collisionSymbol = portal_vehicle.Symbols.FirstOrDefault(X => X.SymbolTypeId == VehicleSymbolTypes.Collision);
-            var compehensiveSymbol = portal_vehicle.Symbols.FirstOrDefault(X => X.SymbolTypeId == VehicleSymbolTypes.Comprehensive);
+            var comprehensiveSymbol = portal_vehicle.Symbols.FirstOrDefault(X => X.SymbolTypeId == VehicleSymbolTypes.Comprehensive);
             //check if already present
             var vsLiabExists = diamond_vehicle.VehicleSymbols.FirstOrDefault(vs => vs.VehicleSymbolCoverageTypeId == 3);
             var vsCollExists = diamond_vehicle.VehicleSymbols.FirstOrDefault(vs => vs.VehicleSymbolCoverageTypeId == 1);
@@ -1346,15 +1338,15 @@ namespace CysaRio.Ralrolor.Processors
                     vsCollExists.SetIsNewValue(collIsNew);
                 }
             }
-            if (compehensiveSymbol != null && !string.IsNullOrEmpty(compehensiveSymbol.Value))
+            if (comprehensiveSymbol != null && !string.IsNullOrEmpty(comprehensiveSymbol.Value))
             {
                 if (compIsNew)
                 {
-                    this.AddVehicleSymbol(diamond_vehicle, compehensiveSymbol, 2, compIsNew);
+                    this.AddVehicleSymbol(diamond_vehicle, comprehensiveSymbol, 2, compIsNew);
                 }
                 else
                 {
-                    vsCompExists.UserOverrideSymbol = compehensiveSymbol.Value;
+                    vsCompExists.UserOverrideSymbol = comprehensiveSymbol.Value;
                     vsCompExists.SetIsNewValue(compIsNew);
                 }
             }
@@ -1399,12 +1391,12 @@ namespace CysaRio.Ralrolor.Processors
                             var diamondAi = diamond_vehicle.AdditionalInterests.FirstOrDefault(X => X.AdditionalInterestListId == ai.DiamondId);
                             if (diamondAi == null)
                             {
-                                var v = additionalInterestPersistence.GetAdditionalInterestAsDiamondObject(ai.DiamondId);
+                                var interestList = additionalInterestPersistence.GetAdditionalInterestAsDiamondObject(ai.DiamondId);
                                 diamond_vehicle.AdditionalInterests.Add(new Diamond.Common.Objects.Policy.AdditionalInterest
                                 {
                                     DetailStatusCode = (int)Diamond.Common.Enums.EditTypeAction.Add,
                                     Description = string.Empty,
-                                    AdditionalInterestList = v,
+                                    AdditionalInterestList = interestList,
                                     ISAOA = false,
                                     AdditionalInterestTypeId = Lookup.GetAdditionalInterestTypes(Quote.ProgramId, Quote.ProgramVersionId).FirstOrDefault(X => X.AdditionalInterestTypeId == ai.InterestTypeId)?.DiamondId ?? 0,
                                     LoanNumber = string.Empty
@@ -1557,17 +1549,17 @@ namespace CysaRio.Ralrolor.Processors
 
             // Collects the highest coverage number on each vehicle. This is only used for
             // endorsements, where new coverages must continue after every number already in use.
-            List<int> ListCoveragNum = new List<int>();
+            List<int> maxCoverageNums = new List<int>();
             foreach (Diamond.Common.Objects.Policy.Vehicle vehicle in Image.LOB.RiskLevel.Vehicles)
                 { 
-                ListCoveragNum.Add(vehicle.Coverages.Max(r => r.CoverageNum.Id));
+                maxCoverageNums.Add(vehicle.Coverages.Max(r => r.CoverageNum.Id));
             }
             if (IsEndorsement)
             {
                // For an endorsement, new coverages start one past the highest existing number
                // across all vehicles. For example, maxima of 10 and 14 make the first new coverage
                // 15.
-               lastCoverageNum = ListCoveragNum.Max() + 1;
+               lastCoverageNum = maxCoverageNums.Max() + 1;
             }
 
             foreach (Diamond.Common.Objects.Policy.Vehicle diamond_vehicle in Image.LOB.RiskLevel.Vehicles)
@@ -1646,12 +1638,12 @@ namespace CysaRio.Ralrolor.Processors
             }
             #endregion
         }
-        public virtual void AddVehicleSymbol(Diamond.Common.Objects.Policy.Vehicle vehicle, CysaRio.Quoting.Framework.Entities.VehicleSymbol ivSymbol, int diamondValueId, bool isNew = true)
+        public virtual void AddVehicleSymbol(Diamond.Common.Objects.Policy.Vehicle vehicle, CysaRio.Quoting.Framework.Entities.VehicleSymbol symbol, int diamondValueId, bool isNew = true)
         {
             var vehicleSymbol = new Diamond.Common.Objects.Policy.VehicleSymbol();
 
             vehicleSymbol.VehicleSymbolCoverageTypeId = diamondValueId;
-            vehicleSymbol.UserOverrideSymbol = ivSymbol.Value;
+            vehicleSymbol.UserOverrideSymbol = symbol.Value;
 
             vehicleSymbol.SetIsNewValue(isNew);
 
