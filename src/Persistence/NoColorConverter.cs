@@ -23,11 +23,10 @@ namespace CysaRio.Ralrolor.Persistence
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            var color = Color.Transparent;
             // Consumes the object so the reader moves on correctly. It throws if the token is not
             // an object.
-            var item = JObject.Load(reader);
-            return color;
+            JObject.Load(reader);
+            return Color.Transparent;
         }
     }
 

@@ -31,7 +31,7 @@ namespace CysaRio.Ralrolor.Persistence
         {
            // Loading the array consumes its tokens, leaving the reader past it for the next
            // property. It throws if the token is not an array.
-           JArray j =JArray.Load(reader);
+           JArray.Load(reader);
             return new Dictionary<string, string>();
         }
     }
