@@ -52,7 +52,7 @@ public static class StandInServer {
 	}
 
 	/// <summary>A request parameter by its name, or its default when absent or null.</summary>
-	private static T A<T>(this JObject data, string name) => data[name] is { Type: not JTokenType.Null } t ? t.ToObject<T>() : default;
+	private static T Arg<T>(this JObject data, string name) => data[name] is { Type: not JTokenType.Null } t ? t.ToObject<T>() : default;
 
 	private static bool Like(string value, string wanted, bool partial) =>
 		string.IsNullOrEmpty(wanted) || (value ?? "").StartsWith(wanted, StringComparison.OrdinalIgnoreCase) && (partial || value.Length == wanted.Length);
@@ -96,7 +96,7 @@ public static class StandInServer {
 		On("UtilityService/GetSystemData", d => new { seed.SystemData });
 		On("UtilityService/GetSystemDate", d => new Diamond.SDK.Services.Messages.UtilityService.GetSystemDate.ResponseData { SystemDate = DateTime.Now });
 		On("UtilityService/GetVersionData", d => new {
-			VersionData = seed.VersionData.GetValueOrDefault(d.A<int>("versionId")) ?? throw new Fail(404, $"Version {d.A<int>("versionId")} not found")
+			VersionData = seed.VersionData.GetValueOrDefault(d.Arg<int>("versionId")) ?? throw new Fail(404, $"Version {d.Arg<int>("versionId")} not found")
 		});
 
 		#endregion
@@ -104,12 +104,12 @@ public static class StandInServer {
 		#region policy images
 
 		On("PolicyService/LoadImage", d => {
-			var p = s.Policy(d.A<int>("diamondPolicyId"));
-			int num = d.A<int>("endorsementId");
+			var p = s.Policy(d.Arg<int>("diamondPolicyId"));
+			int num = d.Arg<int>("endorsementId");
 			return new PS.ImageData { Image = s.Present(num > 0 ? p.Image(num) : p.Current) };
 		});
 		On("PolicyService/QueryForPolicyNumber", d => {
-			var p = s.PolicyByNumber(d.A<string>("policyNumber"));
+			var p = s.PolicyByNumber(d.Arg<string>("policyNumber"));
 			var items = new InsCollection<QuickLookup>();
 			if (p != null)
 				items.AddRange(p.Images.OrderBy(i => i == p.Current ? 0 : 1).ThenByDescending(i => i.PolicyImageNum)
@@ -118,31 +118,31 @@ public static class StandInServer {
 		});
 		On("PolicyService/GetPolicyHistory", d => new PS.GetPolicyHistory.ResponseData {
 			Data = new() {
-				CoreItems = s.Policy(d.A<int>("diamondPolicyId")).Images
+				CoreItems = s.Policy(d.Arg<int>("diamondPolicyId")).Images
 					.Select(i => new History { PolicyId = i.PolicyId, PolicyImageNum = i.PolicyImageNum, Status = Store.StatusCodes.GetValueOrDefault(i.PolicyStatusCodeId) }).ToList()
 			}
 		});
 		On("PolicyService/RateOnly", d => {
-			var image = d.A<Image>("image") ?? throw new Fail(400, "No image to rate");
-			s.Rate(image, d.A<int>("companyId"), d.A<int>("lobId"), d.A<DateTime>("effectiveDate"));
+			var image = d.Arg<Image>("image") ?? throw new Fail(400, "No image to rate");
+			s.Rate(image, d.Arg<int>("companyId"), d.Arg<int>("lobId"), d.Arg<DateTime>("effectiveDate"));
 			return new PS.PolicyImageData { PolicyImage = s.Present(image) };
 		});
 		On("PolicyService/SaveRate", d => {
-			var image = d.A<Image>("image") ?? throw new Fail(400, "No image to save");
+			var image = d.Arg<Image>("image") ?? throw new Fail(400, "No image to save");
 			var existing = s.Policy(image.PolicyId).Image(image.PolicyImageNum);
 			if (existing.PolicyStatusCodeId is not (Store.QT or Store.PE)) throw new Fail(400, $"Image {image.PolicyImageNum} is not a quote");
 			s.Rate(image);
 			return new PS.ImageData { Image = s.Present(s.Put(image, existing.PolicyStatusCodeId)) };
 		});
 		On("PolicyService/SaveRateIssue", d => {
-			var image = d.A<Image>("image") ?? throw new Fail(400, "No image to issue");
+			var image = d.Arg<Image>("image") ?? throw new Fail(400, "No image to issue");
 			s.Policy(image.PolicyId);
 			s.Rate(image);
 			return new PS.ImageData { Image = s.Present(s.Put(image, Store.IF)) };
 		});
 		On("PolicyService/SubmitApplication", d => {
-			var image = d.A<Image>("image") ?? throw new Fail(400, "No image to submit");
-			int companyId = d.A<int>("companyId"), lobId = d.A<int>("lobId"), stateId = d.A<int>("stateId");
+			var image = d.Arg<Image>("image") ?? throw new Fail(400, "No image to submit");
+			int companyId = d.Arg<int>("companyId"), lobId = d.Arg<int>("lobId"), stateId = d.Arg<int>("stateId");
 			var csl = seed.SystemData.CompanyStateLobs.FirstOrDefault(c => c.CompanyId == companyId && c.StateId == stateId && c.LobId == lobId)
 				?? throw new Fail(400, $"No company/state/LOB for company {companyId}, state {stateId}, LOB {lobId}");
 			var policy = new PolicyRec { PolicyId = s.Policies.Select(p => p.PolicyId).DefaultIfEmpty(1000).Max() + 1, CompanyStateLobId = csl.CompanyStateLobId };
@@ -158,8 +158,8 @@ public static class StandInServer {
 			return new PS.SubmitApplication.ResponseData { PolicyId = image.PolicyId, PolicyImageNum = 1, Image = s.Present(image) };
 		});
 		On("PolicyService/PromoteQuoteToPending", d => {
-			var p = s.Policy(d.A<int>("policyId"));
-			var image = p.Image(d.A<int>("policyImageNumber"));
+			var p = s.Policy(d.Arg<int>("policyId"));
+			var image = p.Image(d.Arg<int>("policyImageNumber"));
 			if (image.PolicyStatusCodeId == Store.PE) return Ok();
 			if (image.PolicyStatusCodeId != Store.QT) throw new Fail(400, $"Image {image.PolicyImageNum} is not a quote");
 			if (p.Images.Any(i => i.PolicyStatusCodeId == Store.PE)) throw new Fail(400, $"Policy {p.PolicyId} already has a pending image");
@@ -167,52 +167,52 @@ public static class StandInServer {
 			return Ok();
 		});
 		On("PolicyService/AcquirePendingImage", d => {
-			var p = s.Policy(d.A<int>("policy_id"));
-			var image = p.Image(d.A<int>("policyimage_num"));
+			var p = s.Policy(d.Arg<int>("policy_id"));
+			var image = p.Image(d.Arg<int>("policyimage_num"));
 			if (image.PolicyStatusCodeId == Store.QT && !p.Images.Any(i => i.PolicyStatusCodeId == Store.PE)) image.PolicyStatusCodeId = Store.PE;
 			if (image.PolicyStatusCodeId != Store.PE)
 				image = p.Images.FirstOrDefault(i => i.PolicyStatusCodeId == Store.PE) ?? throw new Fail(400, $"Policy {p.PolicyId} has no pending image");
 			return new PS.PolicyImageData { PolicyImage = s.Present(image) };
 		});
 		On("PolicyService/Issue", d => {
-			var image = d.A<Image>("image") ?? throw new Fail(400, "No image to issue");
+			var image = d.Arg<Image>("image") ?? throw new Fail(400, "No image to issue");
 			s.Policy(image.PolicyId).Image(image.PolicyImageNum);
-			if (d.A<bool>("IsRate")) s.Rate(image);
+			if (d.Arg<bool>("IsRate")) s.Rate(image);
 			return new PS.ImageData { Image = s.Present(s.Put(image, Store.IF)) };
 		});
 		On("PolicyService/DeleteQuote", d => {
-			var p = s.Policy(d.A<int>("policyId"));
-			var image = p.Image(d.A<int>("policyImageNumber"));
+			var p = s.Policy(d.Arg<int>("policyId"));
+			var image = p.Image(d.Arg<int>("policyImageNumber"));
 			if (image.PolicyStatusCodeId != Store.QT) throw new Fail(400, $"Image {image.PolicyImageNum} is not a quote");
 			p.Images.Remove(image);
 			if (p.Images.Count == 0) s.Policies.Remove(p);
 			return Ok();
 		});
 		On("PolicyService/DeletePendingImage", d => {
-			var p = s.Policy(d.A<int>("policyId"));
+			var p = s.Policy(d.Arg<int>("policyId"));
 			if (p.Images.RemoveAll(i => i.PolicyStatusCodeId == Store.PE) == 0) throw new Fail(404, $"Policy {p.PolicyId} has no pending image");
 			if (p.Images.Count == 0) s.Policies.Remove(p);
 			return Ok();
 		});
-		On("PolicyService/GetNewPolicyOrQuoteNumber", d => new { PolicyNumber = s.NewPolicyNumber(d.A<int>("companyId"), d.A<int>("stateId"), d.A<int>("lobId")) });
+		On("PolicyService/GetNewPolicyOrQuoteNumber", d => new { PolicyNumber = s.NewPolicyNumber(d.Arg<int>("companyId"), d.Arg<int>("stateId"), d.Arg<int>("lobId")) });
 		On("TransactionService/SubmitTransaction", d => {
-			var p = s.Policy(d.A<int>("policyId"));
+			var p = s.Policy(d.Arg<int>("policyId"));
 			var open = p.Images.FirstOrDefault(i => i.PolicyStatusCodeId is Store.QT or Store.PE);
 			if (open?.PolicyStatusCodeId == Store.QT) throw new Fail(400, $"Policy {p.PolicyId} has a pending quote (image {open.PolicyImageNum})");
 			if (open != null) throw new Fail(400, $"Policy {p.PolicyId} has a pending image (image {open.PolicyImageNum})");
-			var image = Store.Clone(p.Image(d.A<int>("policyImageNumber")));
-			var type = d.A<TransType>("transaction_type");
-			var effective = new InsDateTime(d.A<DateTime>("effectiveDate"));
+			var image = Store.Clone(p.Image(d.Arg<int>("policyImageNumber")));
+			var type = d.Arg<TransType>("transaction_type");
+			var effective = new InsDateTime(d.Arg<DateTime>("effectiveDate"));
 			image.PolicyImageNum = p.Images.Max(i => i.PolicyImageNum) + 1;
 			image.TransactionTypeId = (int)type;
-			image.TransactionReasonId = d.A<int>("transactionReasonId");
+			image.TransactionReasonId = d.Arg<int>("transactionReasonId");
 			image.TransactionEffectiveDate = image.TransactionEffectiveTime = effective;
-			p.Remarks[image.PolicyImageNum] = d.A<string>("transactionRemarks");
+			p.Remarks[image.PolicyImageNum] = d.Arg<string>("transactionRemarks");
 			if (type == TransType.Cancellation) {
 				image.Policy.CancelDate = effective;
 				image.Policy.PolicyCurrentStatusId = (int)Policy_Statuses.Cancelled;
 			}
-			return new PS.PolicyImageData { PolicyImage = s.Present(s.Put(image, d.A<bool>("isQuote") ? Store.QT : Store.PE)) };
+			return new PS.PolicyImageData { PolicyImage = s.Present(s.Put(image, d.Arg<bool>("isQuote") ? Store.QT : Store.PE)) };
 		});
 
 		#endregion
@@ -244,29 +244,29 @@ public static class StandInServer {
 		}
 
 		On("PolicyService/SearchByName", d => {
-			string first = d.A<string>("firstName"), last = d.A<string>("lastName");
-			bool partial = d.A<bool>("allowPartialMatches");
-			var birth = d.A<DateTime?>("birthDate");
+			string first = d.Arg<string>("firstName"), last = d.Arg<string>("lastName");
+			bool partial = d.Arg<bool>("allowPartialMatches");
+			var birth = d.Arg<DateTime?>("birthDate");
 			if (string.IsNullOrWhiteSpace(first) && string.IsNullOrWhiteSpace(last)) throw new Fail(400, "A first or last name is required");
 			return Search(p => {
 				var n = p.Current.PolicyHolder.Name;
 				return n != null && Like(n.FirstName, first, partial) && Like(n.LastName, last, partial) && (birth == null || n.BirthDate.DateTime.Date == birth.Value.Date);
-			}, d.A<bool>("excludeCancelledPolicies"), d.A<int>("maximumResultCount"));
+			}, d.Arg<bool>("excludeCancelledPolicies"), d.Arg<int>("maximumResultCount"));
 		});
 		On("PolicyService/SearchByEmail", d => {
-			var email = d.A<string>("email") ?? throw new Fail(400, "An email address is required");
+			var email = d.Arg<string>("email") ?? throw new Fail(400, "An email address is required");
 			return Search(p => p.Current.PolicyHolder.Emails.Any(e => string.Equals(e.Address, email.Trim(), StringComparison.OrdinalIgnoreCase)));
 		});
 		On("PolicyService/SearchByPhoneNumber", d => {
-			var digits = Digits(d.A<string>("phoneNumber"));
+			var digits = Digits(d.Arg<string>("phoneNumber"));
 			if (digits.Length == 0) throw new Fail(400, "A phone number is required");
-			bool partial = d.A<bool>("allowPartialMatches");
-			return Search(p => p.Current.PolicyHolder.Phones.Any(x => partial ? Digits(x.Number).Contains(digits) : Digits(x.Number) == digits), d.A<bool>("excludeCancelledPolicies"));
+			bool partial = d.Arg<bool>("allowPartialMatches");
+			return Search(p => p.Current.PolicyHolder.Phones.Any(x => partial ? Digits(x.Number).Contains(digits) : Digits(x.Number) == digits), d.Arg<bool>("excludeCancelledPolicies"));
 		});
 		On("PolicyService/SearchByPolicyNumber", d => {
-			var number = d.A<string>("policyNumber");
+			var number = d.Arg<string>("policyNumber");
 			if (string.IsNullOrWhiteSpace(number)) throw new Fail(400, "A policy number is required");
-			return Search(p => Like(p.Number, number.Trim(), d.A<bool>("allowPartialMatches")), d.A<bool>("excludeCancelledPolicies"), d.A<int>("maximumResultCount"));
+			return Search(p => Like(p.Number, number.Trim(), d.Arg<bool>("allowPartialMatches")), d.Arg<bool>("excludeCancelledPolicies"), d.Arg<int>("maximumResultCount"));
 		});
 
 		#endregion
@@ -290,74 +290,74 @@ public static class StandInServer {
 			data.Futures.AddRange(open.SelectMany(o => o.Lines).Select(f => new PreviewFuture { DueDate = f.DueDate, Description = f.Description, Amount = f.Amount }));
 			return data;
 		}
-		PolicyRec PolicyOf(JObject d, string name) => s.Policy((d.A<Image>(name) ?? throw new Fail(400, "No image sent")).PolicyId);
+		PolicyRec PolicyOf(JObject d, string name) => s.Policy((d.Arg<Image>(name) ?? throw new Fail(400, "No image sent")).PolicyId);
 		void AddCash(PolicyRec p, decimal amount, DateTime date) {
 			if (amount <= 0) throw new Fail(400, "The amount must be above zero");
 			p.Cash.Add(new CashItem { Amount = amount, CheckDate = new InsDateTime(date), AddedDate = DateTime.Now });
 		}
 
-		On("BillingService/LoadBillingSummary", d => Summary(s.Policy(d.A<int>("policyId"))));
-		On("BillingService/LoadBilling", d => Summary(s.Policy(d.A<int>("policyId"))));
+		On("BillingService/LoadBillingSummary", d => Summary(s.Policy(d.Arg<int>("policyId"))));
+		On("BillingService/LoadBilling", d => Summary(s.Policy(d.Arg<int>("policyId"))));
 		On("BillingService/GetBillingFutures", d => {
 			var futures = new InsCollection<BillingFuture>();
-			futures.AddRange(s.Open(s.Policy(d.A<int>("policyId"))).SelectMany(o => o.Lines).Select(f => new BillingFuture { DueDate = f.DueDate, Total = f.Amount.ToString("0.00") }));
+			futures.AddRange(s.Open(s.Policy(d.Arg<int>("policyId"))).SelectMany(o => o.Lines).Select(f => new BillingFuture { DueDate = f.DueDate, Total = f.Amount.ToString("0.00") }));
 			return new Bill.GetBillingFutures.ResponseData { Futures = futures };
 		});
-		On("BillingService/GetAccountBalance", d => new Bill.GetAccountBalance.ResponseData { AccountBalance = new() { Current = s.Balance(s.Policy(d.A<int>("diamondPolicyId"))) } });
+		On("BillingService/GetAccountBalance", d => new Bill.GetAccountBalance.ResponseData { AccountBalance = new() { Current = s.Balance(s.Policy(d.Arg<int>("diamondPolicyId"))) } });
 		On("BillingService/GetAccountInfo", d => {
 			var infos = new InsCollection<AccountInfo>();
-			infos.AddRange(s.Open(s.Policy(d.A<int>("diamondPolicyId"))).Take(1).Select(o => new AccountInfo { DueDate = new InsDateTime(o.Date) }));
+			infos.AddRange(s.Open(s.Policy(d.Arg<int>("diamondPolicyId"))).Take(1).Select(o => new AccountInfo { DueDate = new InsDateTime(o.Date) }));
 			return new Bill.GetAccountInfo.ResponseData { AccountInfos = infos };
 		});
 		On("BillingService/LoadFutureInstallmentAmount", d => new Bill.LoadPreview.ResponseData { BillingData = Preview(PolicyOf(d, "image")) });
 		On("BillingService/CreateMultipleShortPreviewInvoices", d => new Bill.LoadPreview.ResponseData { BillingData = Preview(PolicyOf(d, "image")) });
 		On("BillingService/ApplyCash", d => {
-			AddCash(s.Policy(d.A<int>("diamondId")), d.A<decimal>("amount"), d.A<DateTime>("checkDate"));
+			AddCash(s.Policy(d.Arg<int>("diamondId")), d.Arg<decimal>("amount"), d.Arg<DateTime>("checkDate"));
 			return Ok();
 		});
 		On("BillingService/MakePayment", d => {
-			AddCash(s.PolicyByNumber(d.A<string>("policyNumber")) ?? throw new Fail(404, $"Policy {d.A<string>("policyNumber")} not found"), d.A<decimal>("amount"), DateTime.Today);
+			AddCash(s.PolicyByNumber(d.Arg<string>("policyNumber")) ?? throw new Fail(404, $"Policy {d.Arg<string>("policyNumber")} not found"), d.Arg<decimal>("amount"), DateTime.Today);
 			return Ok();
 		});
 		On("BillingService/SaveCreditCardData", d => {
-			s.Policy(d.A<int>("policyId")).PaymentProfileId = d.A<string>("PaymentProfileId");
+			s.Policy(d.Arg<int>("policyId")).PaymentProfileId = d.Arg<string>("PaymentProfileId");
 			return Ok();
 		});
 		On("BillingService/SavePolicyEFTInfo", d => {
-			var p = s.Policy(d.A<int>("policyId"));
-			int id = d.A<int>("eftAccountId");
+			var p = s.Policy(d.Arg<int>("policyId"));
+			int id = d.Arg<int>("eftAccountId");
 			if (id != 0 && p.Eft?.EftAccountId != id) throw new Fail(404, $"EFT account {id} not found on policy {p.PolicyId}");
 			p.Eft = new Eft {
-				EftAccountId = id != 0 ? id : s.NewEftId(), RoutingNumber = d.A<string>("routingNumber"), AccountNumber = d.A<string>("accountNumber"),
-				NameOfInstitution = d.A<string>("nameOfInstitution"), NameOnAccount = d.A<string>("nameOnAccount"), DeductionDay = d.A<int>("deductionDay")
+				EftAccountId = id != 0 ? id : s.NewEftId(), RoutingNumber = d.Arg<string>("routingNumber"), AccountNumber = d.Arg<string>("accountNumber"),
+				NameOfInstitution = d.Arg<string>("nameOfInstitution"), NameOnAccount = d.Arg<string>("nameOnAccount"), DeductionDay = d.Arg<int>("deductionDay")
 			};
 			return new Bill.SavePolicyEftInfo.ResponseData { EftAccountId = p.Eft.EftAccountId };
 		});
-		On("BillingService/GetPolicyEftInfo", d => new Bill.EftData { Eft = s.Policy(d.A<int>("policyId")).Eft });
-		On("BillingService/LoadEFTInformation", d => new Bill.EftData { Eft = s.Policy(d.A<int>("PolicyID")).Eft });
+		On("BillingService/GetPolicyEftInfo", d => new Bill.EftData { Eft = s.Policy(d.Arg<int>("policyId")).Eft });
+		On("BillingService/LoadEFTInformation", d => new Bill.EftData { Eft = s.Policy(d.Arg<int>("PolicyID")).Eft });
 		On("CreditCardService/SaveCreditCardToken", d => {
-			s.Policy(d.A<int>("Policyid"));
-			var token = d.A<string>("Token");
+			s.Policy(d.Arg<int>("Policyid"));
+			var token = d.Arg<string>("Token");
 			if (string.IsNullOrWhiteSpace(token)) throw new Fail(400, "A token is required");
-			var list = s.Profiles.TryGetValue(d.A<int>("clientID"), out var l) ? l : s.Profiles[d.A<int>("clientID")] = [];
+			var list = s.Profiles.TryGetValue(d.Arg<int>("clientID"), out var l) ? l : s.Profiles[d.Arg<int>("clientID")] = [];
 			list.RemoveAll(x => x.Token == token);
 			list.Add(new PaymentProfile {
-				Token = token, CcLast4 = d.A<string>("ccLast4"), CardExpire = d.A<string>("cardExpire"), CardTypeId = d.A<int>("cardTypeId"),
-				FirstName = d.A<string>("Firstname"), LastName = d.A<string>("Lastname")
+				Token = token, CcLast4 = d.Arg<string>("ccLast4"), CardExpire = d.Arg<string>("cardExpire"), CardTypeId = d.Arg<int>("cardTypeId"),
+				FirstName = d.Arg<string>("Firstname"), LastName = d.Arg<string>("Lastname")
 			});
 			return Ok();
 		});
 		On("CreditCardService/SetDefaultToken", d => {
-			var list = s.Profiles.GetValueOrDefault(d.A<int>("ClientID")) ?? [];
-			var token = d.A<string>("Token");
+			var list = s.Profiles.GetValueOrDefault(d.Arg<int>("ClientID")) ?? [];
+			var token = d.Arg<string>("Token");
 			if (!list.Any(x => x.Token == token)) return Ok(false);
 			list.ForEach(x => x.IsDefault = x.Token == token);
 			return Ok();
 		});
 		On("CreditCardService/LoadCustomerAndPaymentProfiles", d => {
 			var profiles = new InsCollection<PaymentProfile>();
-			profiles.AddRange(s.Profiles.GetValueOrDefault(d.A<int>("ClientID")) ?? []);
-			return new Diamond.SDK.Services.Messages.CreditCardService.LoadCustomerAndPaymentProfiles.ResponseData { ClientId = d.A<int>("ClientID"), PaymentProfiles = profiles };
+			profiles.AddRange(s.Profiles.GetValueOrDefault(d.Arg<int>("ClientID")) ?? []);
+			return new Diamond.SDK.Services.Messages.CreditCardService.LoadCustomerAndPaymentProfiles.ResponseData { ClientId = d.Arg<int>("ClientID"), PaymentProfiles = profiles };
 		});
 
 		#endregion
@@ -365,36 +365,36 @@ public static class StandInServer {
 		#region notes, attachments, workflow
 
 		On("NotesService/CreatePolicyNote", d => {
-			s.Policy(d.A<int>("policyId")).Notes.Add(new NoteListItem {
+			s.Policy(d.Arg<int>("policyId")).Notes.Add(new NoteListItem {
 				AddedDate = DateTime.Now,
-				Note = new() { Title = d.A<string>("title"), Description = d.A<string>("description"), Note = d.A<string>("noteText"), IsSticky = d.A<bool>("isSticky"), UserName = seed.LoginName }
+				Note = new() { Title = d.Arg<string>("title"), Description = d.Arg<string>("description"), Note = d.Arg<string>("noteText"), IsSticky = d.Arg<bool>("isSticky"), UserName = seed.LoginName }
 			});
 			return Ok();
 		});
 		On("NotesService/GetPolicyNotes", d => {
 			var notes = new InsCollection<NoteListItem>();
-			notes.AddRange(s.Policy(d.A<int>("policyId")).Notes);
+			notes.AddRange(s.Policy(d.Arg<int>("policyId")).Notes);
 			return new Diamond.SDK.Services.Messages.NotesService.LoadNotes.ResponseData { Notes = notes };
 		});
 		AttachListItem Info(Attachment a) => new() { AttachmentId = a.AttachmentId, Name = a.Name, Description = a.Description, DateAttached = a.DateAttached };
-		StoredAttachment FindAttachment(JObject d) => s.Attachments.FirstOrDefault(a => a.Attachment.AttachmentId.Id == d.A<int>("attachmentId"))
-			?? throw new Fail(404, $"Attachment {d.A<int>("attachmentId")} not found");
+		StoredAttachment FindAttachment(JObject d) => s.Attachments.FirstOrDefault(a => a.Attachment.AttachmentId.Id == d.Arg<int>("attachmentId"))
+			?? throw new Fail(404, $"Attachment {d.Arg<int>("attachmentId")} not found");
 		On("AttachmentService/AttachFile", d => {
-			int policyId = d.A<int>("policyId"), claimControlId = d.A<int>("claimControlId");
+			int policyId = d.Arg<int>("policyId"), claimControlId = d.Arg<int>("claimControlId");
 			if (policyId > 0) s.Policy(policyId);
 			if (claimControlId > 0 && !seed.Claims.Any(c => c.ClaimControlId == claimControlId.ToString())) throw new Fail(404, $"Claim control {claimControlId} not found");
 			if (policyId <= 0 && claimControlId <= 0) throw new Fail(400, "A policy or claim is required");
 			byte[] bytes;
-			try { bytes = Convert.FromBase64String(d.A<string>("fileData") ?? ""); }
+			try { bytes = Convert.FromBase64String(d.Arg<string>("fileData") ?? ""); }
 			catch (FormatException) { throw new Fail(400, "fileData is not base64"); }
 			var attachment = new Attachment {
-				AttachmentId = new IdValue(s.Attachments.Count + 1), Name = d.A<string>("fileName"), Description = d.A<string>("fileDescription"), DateAttached = DateTime.Now, FileBytes = bytes
+				AttachmentId = new IdValue(s.Attachments.Count + 1), Name = d.Arg<string>("fileName"), Description = d.Arg<string>("fileDescription"), DateAttached = DateTime.Now, FileBytes = bytes
 			};
-			s.Attachments.Add(new StoredAttachment { PolicyId = policyId, PolicyImageNum = d.A<int>("policyImageNumber"), ClaimControlId = claimControlId, Attachment = attachment });
+			s.Attachments.Add(new StoredAttachment { PolicyId = policyId, PolicyImageNum = d.Arg<int>("policyImageNumber"), ClaimControlId = claimControlId, Attachment = attachment });
 			return new Att.AttachFile.ResponseData { Attachment = new Attachment { AttachmentId = attachment.AttachmentId, Name = attachment.Name, Description = attachment.Description, DateAttached = attachment.DateAttached } };
 		});
 		On("AttachmentService/GetAttachments", d => {
-			int policyId = d.A<int>("policyId"), num = d.A<int>("policyImageNumber");
+			int policyId = d.Arg<int>("policyId"), num = d.Arg<int>("policyImageNumber");
 			s.Policy(policyId);
 			var items = new InsCollection<AttachListItem>();
 			items.AddRange(s.Attachments.Where(a => a.PolicyId == policyId && (num <= 0 || a.PolicyImageNum == num)).Select(a => Info(a.Attachment)));
@@ -403,8 +403,8 @@ public static class StandInServer {
 		On("AttachmentService/GetAttachmentInfo", d => new Att.LoadInfo.ResponseData { AttachItem = Info(FindAttachment(d).Attachment) });
 		On("AttachmentService/GetAttachment", d => new Att.AttachFile.ResponseData { Attachment = FindAttachment(d).Attachment });
 		On("WorkflowService/CreateWorkflowForPolicy", d => {
-			var p = s.Policy(d.A<int>("policyId"));
-			var item = new Workflow { WorkflowId = s.Workflows.Count + 1, PolicyId = p.PolicyId, PolicyImageNum = d.A<int>("policyImageNumber"), Message = d.A<string>("message"), QueueId = d.A<int>("queueId") };
+			var p = s.Policy(d.Arg<int>("policyId"));
+			var item = new Workflow { WorkflowId = s.Workflows.Count + 1, PolicyId = p.PolicyId, PolicyImageNum = d.Arg<int>("policyImageNumber"), Message = d.Arg<string>("message"), QueueId = d.Arg<int>("queueId") };
 			s.Workflows.Add(item);
 			return new { Workflow = item };
 		});
@@ -415,13 +415,13 @@ public static class StandInServer {
 
 		AdditionalInterestList Interest(int id) => s.Interests.FirstOrDefault(x => x.AdditionalInterestListId.Id == id);
 		void Fill(AdditionalInterestList list, JObject d) {
-			var street = (d.A<string>("address") ?? "").Trim();
+			var street = (d.Arg<string>("address") ?? "").Trim();
 			var cut = street.IndexOf(' ');
 			bool numbered = cut > 0 && street[..cut].All(char.IsDigit);
-			list.Name = new Name { TypeId = 2, CommercialName1 = d.A<string>("name") };
+			list.Name = new Name { TypeId = 2, CommercialName1 = d.Arg<string>("name") };
 			list.Address = new Address {
-				HouseNumber = numbered ? street[..cut] : "", StreetName = numbered ? street[(cut + 1)..] : street, ApartmentNumber = d.A<string>("unitNumber"),
-				City = d.A<string>("city"), StateId = d.A<int>("stateId"), StateAbbreviation = ((State)d.A<int>("stateId")).ToString(), Zip = d.A<string>("zip")
+				HouseNumber = numbered ? street[..cut] : "", StreetName = numbered ? street[(cut + 1)..] : street, ApartmentNumber = d.Arg<string>("unitNumber"),
+				City = d.Arg<string>("city"), StateId = d.Arg<int>("stateId"), StateAbbreviation = ((State)d.Arg<int>("stateId")).ToString(), Zip = d.Arg<string>("zip")
 			};
 		}
 		On("AdditionalInterestService/AddAdditionalInterest", d => {
@@ -430,10 +430,10 @@ public static class StandInServer {
 			s.Interests.Add(list);
 			return new AI.ListData { AdditionalInterestList = list };
 		});
-		On("AdditionalInterestService/GetAdditionalInterest", d => new AI.ListData { AdditionalInterestList = Interest(d.A<int>("additionalInterestListId")) });
+		On("AdditionalInterestService/GetAdditionalInterest", d => new AI.ListData { AdditionalInterestList = Interest(d.Arg<int>("additionalInterestListId")) });
 		On("AdditionalInterestService/LookupAdditionalInterest", d => {
-			string name = d.A<string>("name"), city = d.A<string>("city"), zip = d.A<string>("zip");
-			int stateId = d.A<int>("stateId");
+			string name = d.Arg<string>("name"), city = d.Arg<string>("city"), zip = d.Arg<string>("zip");
+			int stateId = d.Arg<int>("stateId");
 			var data = new AI.LookupLoad.ResponseData();
 			data.AdditionalInterestLists.AddRange(s.Interests.Where(x =>
 				(string.IsNullOrEmpty(name) || (x.Name.CommercialName1 ?? x.Name.DisplayName ?? "").Contains(name, StringComparison.OrdinalIgnoreCase))
@@ -442,13 +442,13 @@ public static class StandInServer {
 			return data;
 		});
 		On("AdditionalInterestService/UpdateAdditionalInterest", d => {
-			int id = d.A<AdditionalInterestList>("_DiamondAdditionalInterestObj")?.AdditionalInterestListId?.Id ?? 0;
+			int id = d.Arg<AdditionalInterestList>("_DiamondAdditionalInterestObj")?.AdditionalInterestListId?.Id ?? 0;
 			var list = Interest(id) ?? throw new Fail(404, $"Additional interest list {id} not found");
 			Fill(list, d);
 			return new AI.ListData { AdditionalInterestList = list };
 		});
 		On("AdditionalInterestService/DeleteAdditionalInterest", d => {
-			int id = d.A<AdditionalInterestList>("_DiamondAdditionalInterestObj")?.AdditionalInterestListId?.Id ?? 0;
+			int id = d.Arg<AdditionalInterestList>("_DiamondAdditionalInterestObj")?.AdditionalInterestListId?.Id ?? 0;
 			if (!s.Interests.Remove(Interest(id) ?? throw new Fail(404, $"Additional interest list {id} not found"))) return Ok(false);
 			return Ok();
 		});
@@ -458,40 +458,40 @@ public static class StandInServer {
 		#region agencies and claims
 
 		var agencyByCode = (string code) => seed.Agencies.FirstOrDefault(a => string.Equals(a.Code, code?.Trim(), StringComparison.OrdinalIgnoreCase));
-		On("AdministrationService/GetAgencyIdByAgencyCode", d => new Diamond.SDK.Services.Messages.AdministrationService.GetAgencyIdByAgencyCode.ResponseData { AgencyId = agencyByCode(d.A<string>("agencyCode"))?.AgencyId ?? 0 });
-		On("AdministrationService/LoadAgency", d => new Diamond.SDK.Services.Messages.AdministrationService.LoadAgency.ResponseData { Agency = s.Agency(d.A<int>("agencyId")) });
-		On("AdministrationService/GetAgencyData", d => new Diamond.SDK.Services.Messages.AdministrationService.LoadAgency.ResponseData { Agency = agencyByCode(d.A<string>("agencyCode")) });
+		On("AdministrationService/GetAgencyIdByAgencyCode", d => new Diamond.SDK.Services.Messages.AdministrationService.GetAgencyIdByAgencyCode.ResponseData { AgencyId = agencyByCode(d.Arg<string>("agencyCode"))?.AgencyId ?? 0 });
+		On("AdministrationService/LoadAgency", d => new Diamond.SDK.Services.Messages.AdministrationService.LoadAgency.ResponseData { Agency = s.Agency(d.Arg<int>("agencyId")) });
+		On("AdministrationService/GetAgencyData", d => new Diamond.SDK.Services.Messages.AdministrationService.LoadAgency.ResponseData { Agency = agencyByCode(d.Arg<string>("agencyCode")) });
 
 		Claim ClaimOf(ClaimRec c) => new() { ClaimControl = new() { ClaimControlId = c.ClaimControlId, ClaimNumber = c.ClaimNumber, LossDate = new InsDateTime(c.LossDate) } };
 		ClaimRec ByControl(int id) => seed.Claims.FirstOrDefault(c => c.ClaimControlId == id.ToString()) ?? throw new Fail(404, $"Claim control {id} not found");
 		ClaimRec ByNumber(string number) => seed.Claims.FirstOrDefault(c => string.Equals(c.ClaimNumber, number, StringComparison.OrdinalIgnoreCase));
 
 		On("ClaimsService/LoadClaimList", d => {
-			var p = s.PolicyByNumber(d.A<string>("policyNumber"));
+			var p = s.PolicyByNumber(d.Arg<string>("policyNumber"));
 			var list = new InsCollection<ClaimListItem>();
 			list.AddRange(seed.Claims.Where(c => c.PolicyId == p?.PolicyId).Select(c => new ClaimListItem { ClaimNumber = c.ClaimNumber }));
 			return new Claims.LoadClaimsList.ResponseData { ClaimsList = list };
 		});
 		On("ClaimsService/LoadClaimInquiry", d => {
 			var claims = new InsCollection<Claim>();
-			if (ByNumber(d.A<string>("claimNumber")) is { } c) claims.Add(ClaimOf(c));
+			if (ByNumber(d.Arg<string>("claimNumber")) is { } c) claims.Add(ClaimOf(c));
 			return new Claims.LoadClaimInquiry.ResponseData { Claims = claims };
 		});
 		On("ClaimsService/LoadClaimDetailInfo", d => {
-			var c = d.A<int>("claimControlId") > 0 ? ByControl(d.A<int>("claimControlId")) : ByNumber(d.A<string>("claimNumber"));
+			var c = d.Arg<int>("claimControlId") > 0 ? ByControl(d.Arg<int>("claimControlId")) : ByNumber(d.Arg<string>("claimNumber"));
 			return new Claims.LoadClaimDetailInfo.ResponseData { ClaimDetail = c == null ? null : ClaimOf(c) };
 		});
-		On("ClaimsService/LoadClaimForId", d => new Claims.LoadClaimDetailInfo.ResponseData { ClaimDetail = ClaimOf(ByControl(d.A<int>("claimControlId"))) });
+		On("ClaimsService/LoadClaimForId", d => new Claims.LoadClaimDetailInfo.ResponseData { ClaimDetail = ClaimOf(ByControl(d.Arg<int>("claimControlId"))) });
 		On("ClaimsService/LoadClaimControlVehicles", d => {
-			var c = ByControl(d.A<int>("claimControlId"));
+			var c = ByControl(d.Arg<int>("claimControlId"));
 			return new { s.Policy(c.PolicyId).Image(c.PolicyImageNum).LOB.RiskLevel.Vehicles };
 		});
 		On("ClaimsService/GetPolicyIdNumForClaimControlId", d => {
-			var c = ByControl(d.A<int>("claimControlId"));
+			var c = ByControl(d.Arg<int>("claimControlId"));
 			return new Claims.GetPolicyIdNumForClaimControlId.ResponseData { PolicyId = c.PolicyId, PolicyImageNum = c.PolicyImageNum };
 		});
 		On("ClaimsService/GetIdsForClaimNumber", d => {
-			var c = ByNumber(d.A<string>("claimNumber")) ?? throw new Fail(404, $"Claim {d.A<string>("claimNumber")} not found");
+			var c = ByNumber(d.Arg<string>("claimNumber")) ?? throw new Fail(404, $"Claim {d.Arg<string>("claimNumber")} not found");
 			var image = s.Policy(c.PolicyId).Image(c.PolicyImageNum);
 			return new Claims.GetIdsForClaimNumber.ResponseData {
 				ClaimControlId = int.Parse(c.ClaimControlId), PolicyId = c.PolicyId, PolicyImageNum = c.PolicyImageNum,
@@ -504,16 +504,16 @@ public static class StandInServer {
 		#region printing
 
 		On("PrintingService/LoadPrintHistory", d => {
-			var p = s.Policy(d.A<int>("policyId"));
-			int num = d.A<int>("policyImageNumber");
+			var p = s.Policy(d.Arg<int>("policyId"));
+			int num = d.Arg<int>("policyImageNumber");
 			var forms = new InsCollection<PrintForm>();
 			forms.AddRange(p.Forms.Where(f => num == -1 || f.PolicyImageNum == num));
 			return new Diamond.SDK.Services.Messages.PrintingService.LoadPrintHistory.ResponseData { PrintHistory = forms };
 		});
 		On("PrintingService/ReprintJob", d => {
-			var p = s.Policy(d.A<int>("policyId"));
-			int num = d.A<int>("policyImageNumber");
-			var wanted = d.A<List<PrintForm>>("printForms") ?? [];
+			var p = s.Policy(d.Arg<int>("policyId"));
+			int num = d.Arg<int>("policyImageNumber");
+			var wanted = d.Arg<List<PrintForm>>("printForms") ?? [];
 			var forms = wanted.Select(w => p.Forms.FirstOrDefault(f => f.FormNumber == w.FormNumber && f.PolicyImageNum == (w.PolicyImageNum > 0 ? w.PolicyImageNum : num))
 				?? throw new Fail(404, $"Form {w.FormNumber} not printed on policy {p.PolicyId} image {num}")).ToList();
 			if (forms.Count == 0) throw new Fail(400, "No forms named");
